@@ -222,12 +222,12 @@ namespace DaldaNix
     {
         const BindingFlags Flags = BindingFlags.Instance | BindingFlags.NonPublic;
         /// <summary>
-        /// These reflect on non-public WinForms members; the static initializer fails if the names
-        /// are missing.
+        /// These reflect on non-public WinForms members; where they are missing, as under Mono, they
+        /// stay null and no control counts as ActiveX hosted.
         /// </summary>
         static readonly PropertyInfo ActiveX = typeof(Control).GetProperty("ActiveXInstance", Flags);
         static readonly PropertyInfo IsActiveX = typeof(Control).GetProperty("IsActiveX", Flags);
-        static readonly FieldInfo ViewSink = typeof(Control).GetNestedType("ActiveXImpl", BindingFlags.NonPublic).GetField("viewAdviseSink", Flags);
+        static readonly FieldInfo ViewSink = typeof(Control).GetNestedType("ActiveXImpl", BindingFlags.NonPublic)?.GetField("viewAdviseSink", Flags);
 
         internal struct Notification
         {
@@ -268,7 +268,7 @@ namespace DaldaNix
         {
             // Non-ActiveX controls yield a null sink, so IsDisconnected always returns false for
             // them.
-            object active = (bool)IsActiveX.GetValue(control, null) ? ActiveX.GetValue(control, null) : null;
+            object active = IsActiveX?.GetValue(control, null) is true ? ActiveX.GetValue(control, null) : null;
             return new Notification(active, active == null ? null : ViewSink.GetValue(active));
         }
     }

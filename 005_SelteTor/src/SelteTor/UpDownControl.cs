@@ -37,9 +37,10 @@ namespace SelteTor
         /// <summary>
         /// The Windows Forms IOleObject interface is internal, so it is found by name on Control
         /// and its implementation map is used to reach the framework's methods through reflection.
+        /// Mono's Control has no such interface: then both stay empty and forwarding fails.
         /// </summary>
-        static readonly Type FrameworkOleInterface = typeof(Control).GetInterfaces().Single(t => t.Name == "IOleObject");
-        static readonly InterfaceMapping FrameworkOleMap = typeof(Control).GetInterfaceMap(FrameworkOleInterface);
+        static readonly Type FrameworkOleInterface = typeof(Control).GetInterfaces().SingleOrDefault(t => t.Name == "IOleObject");
+        static readonly InterfaceMapping FrameworkOleMap = FrameworkOleInterface == null ? default(InterfaceMapping) : typeof(Control).GetInterfaceMap(FrameworkOleInterface);
         /// <summary>
         /// Only requests for IUpDownOleObject are answered here, with Ignore mode so this handler
         /// is not re-entered; every other interface falls back to the default COM lookup.
@@ -445,7 +446,7 @@ namespace SelteTor
         {
             Invalidate(); if (loading) return;
             const BindingFlags A = BindingFlags.Instance | BindingFlags.NonPublic;
-            if (!(bool)typeof(Control).GetProperty("IsActiveX", A).GetValue(this, null)) return;
+            if (!(typeof(Control).GetProperty("IsActiveX", A)?.GetValue(this, null) is true)) return;
             object state = typeof(Control).GetProperty("ActiveXInstance", A).GetValue(this, null);
             var field = state.GetType().GetField("activeXState", A); var v = (System.Collections.Specialized.BitVector32)field.GetValue(state);
             v[(int)state.GetType().GetField("isDirty", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)] = true; field.SetValue(state, v);

@@ -1,0 +1,42 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+
+/// <summary>
+/// Stands in for Access, the host: puts the control named on the command line on a form, gives it a
+/// little data and a few settings as a VBA form module would, and prints each event it raises.
+/// Each control's case is a method of its own, so that only the asked control's types are loaded.
+/// </summary>
+internal static class Program
+{
+    static void Print(string text) { Console.WriteLine(text); Console.Out.Flush(); }
+
+    [STAThread]
+    static int Main(string[] args)
+    {
+        string name = args.Length > 0 ? args[0].ToLowerInvariant() : "";
+        var form = new Form { Text = "Example host: " + name, ClientSize = new Size(640, 420), StartPosition = FormStartPosition.Manual, Location = Point.Empty };
+        switch (name)
+        {
+            case "updown": UpDown(form); break;
+            default: Console.Error.WriteLine("usage: Example.exe updown"); return 2;
+        }
+        Application.Run(form);
+        return 0;
+    }
+
+    static void UpDown(Form form)
+    {
+        var control = new SelteTor.UpDownControl { Location = new Point(20, 20), Size = new Size(120, 32) };
+        form.Controls.Add(control);
+        // Form_Load
+        control.SetRange(0, 20);
+        control.Increment = 2;
+        control.ShowValue = true;
+        control.Horizontal = true;
+        control.ThemeName = "Ocean";
+        control.Change += () => Print("Change Value=" + control.Value);
+        control.UpClick += () => Print("UpClick");
+        control.DownClick += () => Print("DownClick");
+    }
+}
