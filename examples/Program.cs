@@ -19,7 +19,8 @@ internal static class Program
         switch (name)
         {
             case "updown": UpDown(form); break;
-            default: Console.Error.WriteLine("usage: Example.exe updown"); return 2;
+            case "datepicker": DatePicker(form); break;
+            default: Console.Error.WriteLine("usage: Example.exe updown|datepicker"); return 2;
         }
         Application.Run(form);
         return 0;
@@ -38,5 +39,27 @@ internal static class Program
         control.Change += () => Print("Change Value=" + control.Value);
         control.UpClick += () => Print("UpClick");
         control.DownClick += () => Print("DownClick");
+    }
+
+    static void DatePicker(Form form)
+    {
+        var date = new EvteVex.DatePickerControl { Location = new Point(20, 20) };
+        var range = new EvteVex.DatePickerControl { Location = new Point(20, 80), Mode = EvteVex.PickerMode.DateRange };
+        var time = new EvteVex.DatePickerControl { Location = new Point(20, 140), Mode = EvteVex.PickerMode.DateTime, MinuteStep = 15 };
+        var settings = new Button { Text = "Settings…", Location = new Point(300, 20), AutoSize = true };
+        settings.Click += (s, e) => date.ShowSettings();
+        form.Controls.AddRange(new Control[] { date, range, time, settings });
+        // Form_Load
+        date.Theme = EvteVex.PickerTheme.Ocean;
+        date.SetValue(new DateTime(2026, 12, 13));
+        range.SetRange(new DateTime(2026, 12, 7), new DateTime(2026, 12, 13));
+        foreach (var picker in new[] { date, range, time })
+        {
+            var p = picker;
+            p.ValueChanged += value => Print("ValueChanged " + (value is DateTime ? ((DateTime)value).ToString("yyyy-MM-dd HH:mm") : "Null") + " text=" + p.FormattedValue);
+            p.RangeChanged += (start, end) => Print("RangeChanged " + start + " - " + end + " days=" + p.RangeDays);
+            p.WeekSelected += (start, end, week) => Print("WeekSelected " + start.ToString("yyyy-MM-dd") + " week " + week);
+            p.ValidationFailed += text => Print("ValidationFailed '" + text + "'");
+        }
     }
 }

@@ -16,10 +16,11 @@ namespace EvteVex
     {
         /// <summary>
         /// The framework's IOleObject is an internal interface, so it is found by name and its
-        /// mapping is cached once for ForwardOle.
+        /// mapping is cached once for ForwardOle. Mono's Control has no such interface: then both
+        /// stay empty and forwarding fails.
         /// </summary>
-        private static readonly Type FrameworkOleInterface = typeof(Control).GetInterfaces().Single(t => t.Name == "IOleObject");
-        private static readonly InterfaceMapping FrameworkOleMap = typeof(Control).GetInterfaceMap(FrameworkOleInterface);
+        private static readonly Type FrameworkOleInterface = typeof(Control).GetInterfaces().SingleOrDefault(t => t.Name == "IOleObject");
+        private static readonly InterfaceMapping FrameworkOleMap = FrameworkOleInterface == null ? default(InterfaceMapping) : typeof(Control).GetInterfaceMap(FrameworkOleInterface);
 
         private PickerSettings settings = new PickerSettings();
         private DateTime? value;
@@ -464,7 +465,7 @@ namespace EvteVex
             const BindingFlags hostFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
             // This does nothing unless the control is hosted as ActiveX. It then sets the host's
             // dirty bit and calls ViewChanged so the container knows the settings need saving.
-            if (!(bool)typeof(Control).GetProperty("IsActiveX", hostFlags).GetValue(this, null)) return;
+            if (!(typeof(Control).GetProperty("IsActiveX", hostFlags)?.GetValue(this, null) is true)) return;
             object activeXControl = typeof(Control).GetProperty("ActiveXInstance", hostFlags).GetValue(this, null);
             Type activeXType = activeXControl.GetType();
             FieldInfo stateField = activeXType.GetField("activeXState", hostFlags);
@@ -476,7 +477,7 @@ namespace EvteVex
         internal void SaveOleSettings()
         {
             const BindingFlags hostFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-            if (!(bool)typeof(Control).GetProperty("IsActiveX", hostFlags).GetValue(this, null)) return;
+            if (!(typeof(Control).GetProperty("IsActiveX", hostFlags)?.GetValue(this, null) is true)) return;
             object activeXControl = typeof(Control).GetProperty("ActiveXInstance", hostFlags).GetValue(this, null);
             FieldInfo siteField = activeXControl.GetType().GetField("clientSite", hostFlags);
             object site = siteField.GetValue(activeXControl);
@@ -553,6 +554,14 @@ namespace EvteVex
         /// E_UNEXPECTED from a COM target is treated as an unhandled host event.
         /// </summary>
         internal static bool IsUnhandledHostEvent(COMException error, bool comTarget) { return comTarget && error.ErrorCode == unchecked((int)0x8000FFFF); }
+        /// <summary>
+        /// Calls one sink; only an unhandled host event from a COM sink is swallowed.
+        /// </summary>
+        private static void NotifyPickerSink(Delegate sink, Action call)
+        {
+            try { call(); }
+            catch (COMException error) when (IsUnhandledHostEvent(error, sink.Target != null && Marshal.IsComObject(sink.Target))) { }
+        }
         /// <summary>
         /// Each handler is called on its own, so one failing sink does not stop the others.
         /// </summary>
