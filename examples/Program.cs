@@ -20,7 +20,8 @@ internal static class Program
         {
             case "updown": UpDown(form); break;
             case "datepicker": DatePicker(form); break;
-            default: Console.Error.WriteLine("usage: Example.exe updown|datepicker"); return 2;
+            case "kanban": Kanban(form); break;
+            default: Console.Error.WriteLine("usage: Example.exe updown|datepicker|kanban"); return 2;
         }
         Application.Run(form);
         return 0;
@@ -61,5 +62,32 @@ internal static class Program
             p.WeekSelected += (start, end, week) => Print("WeekSelected " + start.ToString("yyyy-MM-dd") + " week " + week);
             p.ValidationFailed += text => Print("ValidationFailed '" + text + "'");
         }
+    }
+
+    static void Kanban(Form form)
+    {
+        var board = new TorteVikKanban.KanbanControl { Dock = DockStyle.Fill };
+        form.Controls.Add(board);
+        // Form_Load
+        board.BeginUpdate();
+        board.AddColumn("todo", "To do");
+        board.AddColumn("doing", "In progress");
+        board.AddColumn("done", "Done");
+        board.AddCard("c1", "todo", "Invoice run", "Send the December invoices", "High");
+        board.AddCard("c2", "todo", "Stock count", "Count the warehouse");
+        board.AddCard("c3", "doing", "Price list", "Update the 2027 prices", "", "42");
+        board.AddCard("c4", "done", "Backup", "Nightly backup checked");
+        board.SetCardMovable("c4", false);
+        board.EndUpdate();
+        board.Theme = "Cobalt";
+        board.CardHeight = 64;
+        board.ChangeRequested += change =>
+        {
+            Print("ChangeRequested " + change.CardKey + " " + change.BeforeColumnKey + " -> " + change.AfterColumnKey + " index " + change.AfterIndex);
+            if (change.BeforeColumnKey == "todo" && change.AfterColumnKey == "done") change.Reject("Start the work before finishing it.");
+            if (!change.Accepted) Print("  rejected: " + change.Reason);
+        };
+        board.CardChanged += change => Print("CardChanged " + change.CardKey + " now in " + change.AfterColumnKey + " at " + board.CardIndex(change.CardKey));
+        board.CardDoubleClick += card => Print("CardDoubleClick " + card.Key + " " + card.Title + " selected=" + board.SelectedCardKey);
     }
 }
