@@ -15,13 +15,14 @@ internal static class Program
     static int Main(string[] args)
     {
         string name = args.Length > 0 ? args[0].ToLowerInvariant() : "";
-        var form = new Form { Text = "Example host: " + name, ClientSize = new Size(640, 420), StartPosition = FormStartPosition.Manual, Location = Point.Empty };
+        var form = new Form { Text = "Example host: " + name, ClientSize = new Size(name == "scheduler" ? 1000 : 640, 420), StartPosition = FormStartPosition.Manual, Location = Point.Empty };
         switch (name)
         {
             case "updown": UpDown(form); break;
             case "datepicker": DatePicker(form); break;
             case "kanban": Kanban(form); break;
-            default: Console.Error.WriteLine("usage: Example.exe updown|datepicker|kanban"); return 2;
+            case "scheduler": Scheduler(form, args); break;
+            default: Console.Error.WriteLine("usage: Example.exe updown|datepicker|kanban|scheduler [print-folder]"); return 2;
         }
         Application.Run(form);
         return 0;
@@ -89,5 +90,50 @@ internal static class Program
         };
         board.CardChanged += change => Print("CardChanged " + change.CardKey + " now in " + change.AfterColumnKey + " at " + board.CardIndex(change.CardKey));
         board.CardDoubleClick += card => Print("CardDoubleClick " + card.Key + " " + card.Title + " selected=" + board.SelectedCardKey);
+    }
+
+    /// <summary>A second argument names a folder: the print service then writes the board's pages there as PNG files.</summary>
+    static void Scheduler(Form form, string[] args)
+    {
+        var planner = new ResourceScheduler.PlannerControl { Dock = DockStyle.Fill };
+        form.Controls.Add(planner);
+        // Form_Load
+        DateTime monday = new DateTime(2026, 12, 14);
+        planner.BeginUpdate();
+        planner.AddResource("rooms", "Meeting rooms");
+        planner.AddResource("r1", "Room Amsterdam", "rooms");
+        planner.AddResource("r2", "Room Berlin", "rooms");
+        planner.AddResource("cars", "Cars");
+        planner.AddResource("c1", "Van 12-AB-34", "cars");
+        planner.AddBooking("b1", "r1", monday.AddHours(9), monday.AddHours(12), "Sales meeting", 0xF2C48A);
+        planner.AddBooking("", "r2", monday.AddHours(10), monday.AddHours(15), "Training", 0x9ADB9A, 1001);
+        planner.AddBooking("", "c1", monday.AddDays(1).AddHours(8), monday.AddDays(1).AddHours(17), "Delivery Utrecht", 0xE0B0F0, null, "6f9619ff-8b86-d011-b42d-00cf4fc964ff");
+        planner.AddBooking("b4", "r1", monday.AddDays(2).AddHours(13), monday.AddDays(2).AddHours(16), "Board meeting", 0x8AC4F2);
+        planner.Bookings("b4").AllowMoveToOtherRow = ResourceScheduler.PermissionSetting.PermissionDeny;
+        for (int h = 0; h < 7; h++) planner.SetHiddenHour(h, true);
+        for (int h = 20; h < 24; h++) planner.SetHiddenHour(h, true);
+        planner.ShowRange(monday, monday.AddDays(5));
+        planner.AddTimeBand(monday.AddDays(3), monday.AddDays(4), 0xC0C0FF, "Holiday");
+        planner.HeaderText = "Planning week 51";
+        planner.EndUpdate();
+        // Changes are approved as a VBA module would: nothing goes to the cars on a Monday.
+        planner.ChangeRequested += change =>
+        {
+            Print("ChangeRequested " + change.Kind + " " + change.TextKey + " " + change.BeforeResourceId + " -> " + change.AfterResourceId + " " + change.AfterStart.ToString("ddd HH:mm") + "-" + change.AfterEnd.ToString("HH:mm"));
+            change.Accept = !(change.AfterResourceId == "c1" && change.AfterStart.DayOfWeek == DayOfWeek.Monday);
+        };
+        planner.BookingChanged += change => Print("BookingChanged " + change.TextKey + " now " + planner.StatusText);
+        planner.OnClick += b => Print("OnClick " + b.Text);
+        planner.OnDblClick += b => Print("OnDblClick " + b.Text);
+        planner.OnContextMenu += c => { Print("OnContextMenu " + c.Booking.Text); c.Handled = true; };
+        planner.OnResourceDblClick += id => Print("OnResourceDblClick " + id);
+        planner.OnHint += h => h.Text = h.Text + Environment.NewLine + "(double-click for details)";
+        if (args.Length > 1)
+        {
+            var print = new ResourceScheduler.PlannerPrintService();
+            int pages = print.PageCount(planner, 1100, 800);
+            for (int page = 0; page < pages; page++) print.ExportPage(planner, "Planning", System.IO.Path.Combine(args[1], "page" + (page + 1) + ".png"), page, 1100, 800);
+            Print("Printed " + pages + " page(s) to " + args[1]);
+        }
     }
 }
