@@ -22,7 +22,8 @@ internal static class Program
             case "datepicker": DatePicker(form); break;
             case "kanban": Kanban(form); break;
             case "scheduler": Scheduler(form, args); break;
-            default: Console.Error.WriteLine("usage: Example.exe updown|datepicker|kanban|scheduler [print-folder]"); return 2;
+            case "sidebar": Sidebar(form); break;
+            default: Console.Error.WriteLine("usage: Example.exe updown|datepicker|kanban|scheduler [print-folder]|sidebar"); return 2;
         }
         Application.Run(form);
         return 0;
@@ -135,5 +136,24 @@ internal static class Program
             for (int page = 0; page < pages; page++) print.ExportPage(planner, "Planning", System.IO.Path.Combine(args[1], "page" + (page + 1) + ".png"), page, 1100, 800);
             Print("Printed " + pages + " page(s) to " + args[1]);
         }
+    }
+
+    /// <summary>The sidebar's view is WPF: a Windows host runs this case, Mono cannot.</summary>
+    static void Sidebar(Form form)
+    {
+        var sidebar = new AccessSidebar.SidebarControl { Dock = DockStyle.Left, Width = 260 };
+        form.Controls.Add(sidebar);
+        // Form_Load
+        sidebar.Theme = "Ocean";
+        sidebar.Header1 = "NORTHWIND";
+        sidebar.Header2 = "Sales";
+        sidebar.BeginPanelUpdate();
+        sidebar.AddPanel("main", "Main");
+        sidebar.AddPanelItem("main", "orders", "Orders", "document", "Form", "frmOrders");
+        sidebar.AddPanelItem("main", "customers", "Customers", "people", "Form", "frmCustomers");
+        sidebar.AddPanel("reports", "Reports");
+        sidebar.AddPanelItem("reports", "sales", "Sales report", "report", "Report", "rptSales");
+        sidebar.EndMenuUpdate();
+        sidebar.NavigationClick += key => Print("NavigationClick " + key + " -> " + sidebar.GetActionType(key) + " " + sidebar.GetObjectName(key));
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Drawing;
 using System.IO;
@@ -365,12 +364,8 @@ namespace ResourceScheduler
 
         // ---- ActiveX host ----
 
-        /// <summary>
-        /// The framework's IOleObject is internal, so it is found by name and its mapping cached.
-        /// Mono's Control has none: then the map stays empty and forwarding fails.
-        /// </summary>
-        static readonly Type FrameworkOleInterface = typeof(Control).GetInterfaces().SingleOrDefault(t => t.Name == "IOleObject");
-        static readonly InterfaceMapping FrameworkOleMap = FrameworkOleInterface == null ? default(InterfaceMapping) : typeof(Control).GetInterfaceMap(FrameworkOleInterface);
+        /// <summary>The framework's IOleObject implementation, empty under Mono.</summary>
+        static readonly InterfaceMapping FrameworkOleMap = DaldaNix.ActiveXHost.FrameworkMap("IOleObject");
 
         CustomQueryInterfaceResult ICustomQueryInterface.GetInterface(ref Guid iid, out IntPtr pointer)
         {
@@ -388,33 +383,7 @@ namespace ResourceScheduler
             pages = new PageList { Count = 1, Pages = clsids };
         }
 
-        static object ReadNative(IntPtr p, Type type) { if (p == IntPtr.Zero) return null; if (type == typeof(IntPtr)) return p; if (type.IsInterface || type == typeof(object)) return Marshal.GetObjectForIUnknown(p); return Marshal.PtrToStructure(p, type); }
-        static void WriteNative(IntPtr p, object value, Type type)
-        {
-            if (type == typeof(int)) Marshal.WriteInt32(p, (int)value);
-            else if (type == typeof(string)) Marshal.WriteIntPtr(p, value == null ? IntPtr.Zero : Marshal.StringToCoTaskMemUni((string)value));
-            else if (type.IsInterface || type == typeof(object)) Marshal.WriteIntPtr(p, value == null ? IntPtr.Zero : (type == typeof(object) ? Marshal.GetIUnknownForObject(value) : Marshal.GetComInterfaceForObject(value, type)));
-            else Marshal.StructureToPtr(value, p, false);
-        }
-        /// <summary>
-        /// Calls the framework's IOleObject method of the same name, reading native pointers into
-        /// the managed parameter types and writing by-ref results (and the extent GetExtent fills)
-        /// back. Exceptions become HRESULTs.
-        /// </summary>
-        int ForwardOle(string name, params object[] native)
-        {
-            try
-            {
-                MethodInfo target = FrameworkOleMap.TargetMethods[Array.FindIndex(FrameworkOleMap.InterfaceMethods, m => m.Name == name)];
-                ParameterInfo[] parameters = target.GetParameters(); object[] args = new object[parameters.Length];
-                for (int i = 0; i < args.Length; i++) { Type t = parameters[i].ParameterType; args[i] = t.IsByRef ? null : native[i] is IntPtr && t != typeof(IntPtr) ? ReadNative((IntPtr)native[i], t) : native[i]; }
-                object result = target.Invoke(this, args);
-                for (int i = 0; i < args.Length; i++) { Type t = parameters[i].ParameterType; if (t.IsByRef) WriteNative((IntPtr)native[i], args[i], t.GetElementType()); else if (name == "GetExtent" && i == 1) WriteNative((IntPtr)native[i], args[i], t); }
-                if (name == "GetClientSite") { WriteNative((IntPtr)native[0], result, target.ReturnType); return 0; }
-                return result is int ? (int)result : 0;
-            }
-            catch (Exception ex) { return Marshal.GetHRForException(ex is TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex); }
-        }
+        int ForwardOle(string name, params object[] native) { return DaldaNix.ActiveXHost.Forward(this, FrameworkOleMap, name, native); }
         int IPlannerOleObject.SetClientSite(IntPtr p) { return ForwardOle("SetClientSite", p); } int IPlannerOleObject.GetClientSite(IntPtr p) { return ForwardOle("GetClientSite", p); } int IPlannerOleObject.SetHostNames(string a, string b) { return ForwardOle("SetHostNames", a, b); } int IPlannerOleObject.Close(int n) { return ForwardOle("Close", n); }
         int IPlannerOleObject.SetMoniker(int n, IntPtr p) { return ForwardOle("SetMoniker", n, p); } int IPlannerOleObject.GetMoniker(int a, int b, IntPtr p) { return ForwardOle("GetMoniker", a, b, p); } int IPlannerOleObject.InitFromData(IntPtr p, int a, int b) { return ForwardOle("InitFromData", p, a, b); }
         int IPlannerOleObject.GetClipboardData(int n, IntPtr p) { return ForwardOle("GetClipboardData", n, p); }
@@ -427,28 +396,9 @@ namespace ResourceScheduler
         int IPlannerOleObject.GetMiscStatus(int n, IntPtr p) { return ForwardOle("GetMiscStatus", n, p); } int IPlannerOleObject.SetColorScheme(IntPtr p) { return ForwardOle("SetColorScheme", p); }
 
         /// <summary>When hosted as ActiveX, sets the host's dirty bit and tells it the view changed.</summary>
-        void MarkOleSettingsDirty()
-        {
-            const BindingFlags hostFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-            if (!(typeof(Control).GetProperty("IsActiveX", hostFlags)?.GetValue(this, null) is true)) return;
-            object host = typeof(Control).GetProperty("ActiveXInstance", hostFlags).GetValue(this, null);
-            Type hostType = host.GetType();
-            FieldInfo stateField = hostType.GetField("activeXState", hostFlags);
-            var bits = (BitVector32)stateField.GetValue(host);
-            bits[(int)hostType.GetField("isDirty", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)] = true; stateField.SetValue(host, bits);
-            hostType.GetMethod("ViewChanged", hostFlags).Invoke(host, null);
-        }
-
+        void MarkOleSettingsDirty() { DaldaNix.ActiveXHost.MarkDirty(this, true); }
         /// <summary>Asks the client site to save the control now, when hosted as ActiveX.</summary>
-        internal void SaveOleSettings()
-        {
-            const BindingFlags hostFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-            if (!(typeof(Control).GetProperty("IsActiveX", hostFlags)?.GetValue(this, null) is true)) return;
-            object host = typeof(Control).GetProperty("ActiveXInstance", hostFlags).GetValue(this, null);
-            FieldInfo siteField = host.GetType().GetField("clientSite", hostFlags);
-            object site = siteField.GetValue(host);
-            if (site != null) siteField.FieldType.GetMethod("SaveObject").Invoke(site, null);
-        }
+        internal void SaveOleSettings() { DaldaNix.ActiveXHost.SaveObject(this); }
 
         protected override void OnInvalidated(InvalidateEventArgs e)
         {
