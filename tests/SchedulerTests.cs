@@ -372,6 +372,7 @@ namespace Tests
             finally { File.Delete(path); }
             Assert.Throws<ArgumentOutOfRangeException>(() => print.ExportPage(planner, "Plan", path, 4, 1100, 800));
             Assert.Throws<ArgumentException>(() => print.PageCount(new object(), 1100, 800));
+            // The preview window opens; its pages need a printer, which this machine does not have.
             string title = null;
             Ui.WithModal(() => print.ShowPreview(planner, "Plan"), preview => { title = preview.GetType().Name; preview.Close(); });
             Assert.Equal("PrintPreviewDialog", title);
