@@ -70,29 +70,26 @@ namespace Tests
         {
             var (control, events) = Make();
             using Form host = Ui.Host(control);
-            control.SetValue(Day);
+            control.SetValue(new DateTime(2020, 6, 10));
             events.Clear();
-            WithPopup(control, panel =>
-            {
-                Ui.Click(panel, "17");
-                Ui.Click(panel, "Apply");
-            });
-            WithPopup(control, panel =>
-            {
-                Ui.Click(panel, "Select week 51");
-                Ui.Click(panel, "Apply");
-            });
+            WithPopup(control, panel => { Ui.Click(panel, "17"); Ui.Click(panel, "Apply"); });
+            WithPopup(control, panel => { Ui.Click(panel, "Select week 25"); Ui.Click(panel, "Apply"); });
             WithPopup(control, panel =>
             {
                 ComboBox month = Ui.All(panel).OfType<ComboBox>().First(c => c.AccessibleName == "Month");
                 ComboBox year = Ui.All(panel).OfType<ComboBox>().First(c => c.AccessibleName == "Year");
-                year.SelectedItem = 2027; month.SelectedIndex = 1;
+                year.SelectedItem = 2021; month.SelectedIndex = 1;
                 Ui.Click(panel, "28");
-                Ui.Click(panel, "Cancel");
+                Ui.Click(panel, "Apply");
             });
+            WithPopup(control, panel => { Ui.Click(panel, "3"); Ui.Click(panel, "Cancel"); });
             WithPopup(control, panel => { Ui.Click(panel, "Yesterday"); Ui.Click(panel, "Apply"); });
             WithPopup(control, panel => { Ui.Click(panel, "Clear"); Ui.Click(panel, "Apply"); });
-            Assert.Equal(new[] { "Value 2026-12-17 00:00", "Value 2026-12-14 00:00", "Week 51 2026-12-14 2026-12-20", "Value " + DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd") + " 00:00", "Value Null" }, events);
+            Assert.Equal(new[]
+            {
+                "Value 2020-06-17 00:00", "Value 2020-06-15 00:00", "Week 25 2020-06-15 2020-06-21", "Value 2021-02-28 00:00",
+                "Value " + DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd") + " 00:00", "Value Null",
+            }, events);
         }
 
         [Fact]
