@@ -25,9 +25,9 @@ namespace TorteVikKanban
         internal KanbanSettingsDialog(KanbanControl board)
         {
             value = board.CurrentSettings;
-            Text = "Kanban Board — Settings"; ShowIcon = true; Icon = Branding.WindowIcon; StartPosition = FormStartPosition.CenterParent;
+            Text = "Kanban Board — Settings"; ShowIcon = true; Icon = Branding.WindowIcon; StartPosition = FormStartPosition.CenterScreen;
             MinimizeBox = false; MaximizeBox = false; ShowInTaskbar = false; Font = new Font("Segoe UI", 10); ForeColor = SettingsTheme.Ink; BackColor = SettingsTheme.Canvas;
-            FormBorderStyle = FormBorderStyle.FixedDialog; ClientSize = new Size(620, 720);
+            FormBorderStyle = FormBorderStyle.FixedDialog; ClientSize = new Size(620, 680);
             var header = Branding.Header("Kanban Board", "Settings · Appearance, colors and moves", board.AboutBox);
 
             var rows = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, Padding = new Padding(24, 12, 24, 12), BackColor = SettingsTheme.Surface, AutoScroll = true };
