@@ -10,7 +10,7 @@ namespace DaldaNix
     /// <summary>
     /// The framework's ActiveX plumbing, reached by reflection because its interfaces and state are
     /// internal: an OLE call forwarded to the framework's own implementation, the host's dirty bit,
-    /// and the client site's save. Where the framework has none of it (Mono), the maps stay empty,
+    /// and the client site's save; and events raised to the host's sinks. Where the framework has none of it (Mono), the maps stay empty,
     /// forwarding returns the failure's HRESULT and no control counts as hosted.
     /// </summary>
     internal static class ActiveXHost
@@ -59,6 +59,18 @@ namespace DaldaNix
                 return result is int ? (int)result : 0;
             }
             catch (Exception ex) { return Marshal.GetHRForException(ex is TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex); }
+        }
+
+        /// <summary>
+        /// Raises an event: each sink is called on its own, and E_UNEXPECTED from a COM sink (an
+        /// unhandled host event) is swallowed so the next sink still runs.
+        /// </summary>
+        internal static void Notify(Delegate handlers, Action<Delegate> call)
+        {
+            if (handlers == null) return;
+            foreach (Delegate handler in handlers.GetInvocationList())
+                try { call(handler); }
+                catch (COMException ex) when (ex.ErrorCode == -2147418113 && handler.Target != null && Marshal.IsComObject(handler.Target)) { }
         }
 
         /// <summary>The framework's ActiveX state of a hosted control, or null when it is not hosted as ActiveX.</summary>

@@ -129,11 +129,11 @@ namespace ResourceScheduler
             var change = new BookingChange(b, proposal);
             status = kind + " of '" + b.Text + "' is waiting for approval.";
             Redraw();
-            Notify(ChangeRequested, h => ((BookingChangeHandler)h)(change));
+            DaldaNix.ActiveXHost.Notify(ChangeRequested, h => ((BookingChangeHandler)h)(change));
             if (change.HasDecision) { Resolve(proposal, change, change.Accept); return proposal.Token; }
             string guid = b.GuidKey.HasValue ? b.GuidKey.Value.ToString("D") : "";
-            Notify(MoveRequested, h => ((MoveRequestedHandler)h)(proposal.Token, b.TextKey ?? "", proposal.ResourceId, proposal.Start, proposal.End));
-            Notify(MoveRequestedWithKeys, h => ((MoveRequestedWithKeysHandler)h)(proposal.Token, b.TextKey ?? "", b.LongKey, guid, proposal.ResourceId, proposal.Start, proposal.End));
+            DaldaNix.ActiveXHost.Notify(MoveRequested, h => ((MoveRequestedHandler)h)(proposal.Token, b.TextKey ?? "", proposal.ResourceId, proposal.Start, proposal.End));
+            DaldaNix.ActiveXHost.Notify(MoveRequestedWithKeys, h => ((MoveRequestedWithKeysHandler)h)(proposal.Token, b.TextKey ?? "", b.LongKey, guid, proposal.ResourceId, proposal.Start, proposal.End));
             return proposal.Token;
         }
 
@@ -151,22 +151,11 @@ namespace ResourceScheduler
             change.Complete(accept);
             status = proposal.Kind + (accept ? " applied." : " refused.");
             Redraw();
-            if (accept) Notify(BookingChanged, h => ((BookingChangeHandler)h)(change));
+            if (accept) DaldaNix.ActiveXHost.Notify(BookingChanged, h => ((BookingChangeHandler)h)(change));
         }
 
         [Browsable(false)] public string StatusText { get { return status; } }
 
-        /// <summary>
-        /// Each sink is called on its own; E_UNEXPECTED from a COM sink (an unhandled host event)
-        /// is swallowed and the next sink still runs.
-        /// </summary>
-        static void Notify(Delegate handlers, Action<Delegate> call)
-        {
-            if (handlers == null) return;
-            foreach (Delegate handler in handlers.GetInvocationList())
-                try { call(handler); }
-                catch (COMException ex) when (ex.ErrorCode == -2147418113 && handler.Target != null && Marshal.IsComObject(handler.Target)) { }
-        }
 
         // ---- Timeline ----
 
