@@ -34,7 +34,7 @@ namespace AccessSidebar
         string theme = "Turquoise", style = "Modern", header1 = "WORKSPACE", header2 = "Navigation", footer = "Access Workspace";
         string menuTable = "tblSidebarMenu", panelTable = "tblSidebarPanels", selectedIconItemKey = "", selectedIconKey = "";
         readonly int[] colors = new int[7];
-        bool captionsBelow, loading;
+        bool captionsBelow;
 
         public event NavigationClickEventHandler NavigationClick;
 
@@ -43,7 +43,7 @@ namespace AccessSidebar
             Size = new Size(260, 520);
             host.Child = view;
             Controls.Add(host);
-            view.NavigationRequested += key => Notify(NavigationClick, h => ((NavigationClickEventHandler)h)(key));
+            view.NavigationRequested += key => DaldaNix.ActiveXHost.Notify(NavigationClick, h => ((NavigationClickEventHandler)h)(key));
             ResetColors();
             RefreshView();
         }
@@ -192,6 +192,14 @@ namespace AccessSidebar
         /// <summary>Adds the icons of an exported library; all are checked before any is added, and icons already here are kept.</summary>
         public void ImportCustomIcons(string library)
         {
+            assets.AddRange(NewIcons(ReadIconLibrary(library), assets));
+            MarkOleSettingsDirty();
+            RefreshMenu();
+        }
+
+        /// <summary>Reads an exported library, decoding and checking every icon.</summary>
+        static List<SidebarIcon> ReadIconLibrary(string library)
+        {
             var read = new List<SidebarIcon>();
             foreach (string entry in (library ?? "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
             {
@@ -204,12 +212,16 @@ namespace AccessSidebar
                 icon.Number = number;
                 read.Add(icon);
             }
-            IEnumerable<SidebarIcon> added = read.Where(i => !assets.Any(a => a.Key == i.Key)).ToList();
-            if (added.Any(i => assets.Any(a => a.Number == i.Number)) || added.Select(i => i.Number).Distinct().Count() != added.Count())
+            return read;
+        }
+
+        /// <summary>The icons not yet among existing, refused when their numbers are taken or repeated.</summary>
+        static List<SidebarIcon> NewIcons(List<SidebarIcon> read, IEnumerable<SidebarIcon> existing)
+        {
+            List<SidebarIcon> added = read.Where(i => !existing.Any(a => a.Key == i.Key)).ToList();
+            if (added.Any(i => existing.Any(a => a.Number == i.Number)) || added.Select(i => i.Number).Distinct().Count() != added.Count)
                 throw new ArgumentException("The library uses icon numbers that are already taken.");
-            assets.AddRange(added);
-            MarkOleSettingsDirty();
-            RefreshMenu();
+            return added;
         }
 
         public void ClearIconPickerItems() { pickerRows.Clear(); }
@@ -238,17 +250,12 @@ namespace AccessSidebar
         // ---- Look ----
 
         [DefaultValue("Turquoise")] public string Theme { get { return theme; } set { theme = SidebarThemes.Normalize(value); ResetColors(); RefreshView(); MarkOleSettingsDirty(); } }
-        [DefaultValue("Modern")]
-        public string Style
+        [DefaultValue("Modern")] public string Style { get { return style; } set { style = NormalizeStyle(value); RefreshView(); MarkOleSettingsDirty(); } }
+        static string NormalizeStyle(string value)
         {
-            get { return style; }
-            set
-            {
-                if (string.Equals(value, "Modern", StringComparison.OrdinalIgnoreCase)) style = "Modern";
-                else if (string.Equals(value, "Classic", StringComparison.OrdinalIgnoreCase)) style = "Classic";
-                else throw new ArgumentException("Style must be Modern or Classic.");
-                RefreshView(); MarkOleSettingsDirty();
-            }
+            if (string.Equals(value, "Modern", StringComparison.OrdinalIgnoreCase)) return "Modern";
+            if (string.Equals(value, "Classic", StringComparison.OrdinalIgnoreCase)) return "Classic";
+            throw new ArgumentException("Style must be Modern or Classic.");
         }
         [DefaultValue(false)] public bool CaptionsBelow { get { return captionsBelow; } set { captionsBelow = value; RefreshView(); MarkOleSettingsDirty(); } }
         [DefaultValue("WORKSPACE")] public string Header1 { get { return header1; } set { header1 = value ?? ""; RefreshView(); MarkOleSettingsDirty(); } }
@@ -279,15 +286,18 @@ namespace AccessSidebar
         internal string ThemeColorsData
         {
             get { return theme + ";" + string.Join(";", colors.Select(c => c.ToString(CultureInfo.InvariantCulture))); }
-            set
-            {
-                string[] parts = (value ?? "").Split(';');
-                if (parts.Length != 8) throw new ArgumentException("Invalid theme colors.");
-                string name = SidebarThemes.Normalize(parts[0]);
-                int[] read = parts.Skip(1).Select(p => ColorTranslator.ToOle(ColorTranslator.FromOle(int.Parse(p, NumberStyles.Integer, CultureInfo.InvariantCulture)))).ToArray();
-                theme = name; read.CopyTo(colors, 0);
-                RefreshView(); MarkOleSettingsDirty();
-            }
+            set { theme = ReadThemeColors(value, colors); RefreshView(); MarkOleSettingsDirty(); }
+        }
+
+        /// <summary>Reads ThemeColorsData, filling colors only once all of it is valid, and gives the theme's name.</summary>
+        static string ReadThemeColors(string value, int[] colors)
+        {
+            string[] parts = (value ?? "").Split(';');
+            if (parts.Length != 8) throw new ArgumentException("Invalid theme colors.");
+            string name = SidebarThemes.Normalize(parts[0]);
+            int[] read = parts.Skip(1).Select(p => ColorTranslator.ToOle(ColorTranslator.FromOle(int.Parse(p, NumberStyles.Integer, CultureInfo.InvariantCulture)))).ToArray();
+            read.CopyTo(colors, 0);
+            return name;
         }
 
         public void ResizeToTwips(int widthTwips, int heightTwips)
@@ -356,42 +366,22 @@ namespace AccessSidebar
                 if (string.IsNullOrEmpty(value)) return;
                 XElement data = XElement.Parse(value);
                 if ((int?)data.Attribute("version") != 1) throw new ArgumentException("Unknown settings version.");
-                var check = new SidebarControl();
-                try
-                {
-                    check.ThemeColorsData = (string)data.Attribute("colors");
-                    check.Style = (string)data.Attribute("style");
-                    ValidateTableName((string)data.Attribute("menuTable")); ValidateTableName((string)data.Attribute("panelTable"));
-                    check.ImportCustomIcons((string)data.Element("icons"));
-                }
-                finally { check.Dispose(); }
-                loading = true;
-                try
-                {
-                    ThemeColorsData = (string)data.Attribute("colors");
-                    Style = (string)data.Attribute("style");
-                    captionsBelow = (bool?)data.Attribute("captionsBelow") ?? false;
-                    header1 = (string)data.Attribute("header1") ?? ""; header2 = (string)data.Attribute("header2") ?? ""; footer = (string)data.Attribute("footer") ?? "";
-                    menuTable = (string)data.Attribute("menuTable"); panelTable = (string)data.Attribute("panelTable");
-                    assets.Clear(); ImportCustomIcons((string)data.Element("icons"));
-                    RefreshView();
-                }
-                finally { loading = false; }
+                int[] readColors = new int[colors.Length];
+                string readTheme = ReadThemeColors((string)data.Attribute("colors"), readColors), readStyle = NormalizeStyle((string)data.Attribute("style"));
+                string readMenu = (string)data.Attribute("menuTable"), readPanel = (string)data.Attribute("panelTable");
+                ValidateTableName(readMenu); ValidateTableName(readPanel);
+                List<SidebarIcon> icons = NewIcons(ReadIconLibrary((string)data.Element("icons")), new SidebarIcon[0]);
+                // Everything is read and checked above; the fields are set directly, so nothing is marked dirty.
+                theme = readTheme; readColors.CopyTo(colors, 0); style = readStyle;
+                captionsBelow = (bool?)data.Attribute("captionsBelow") ?? false;
+                header1 = (string)data.Attribute("header1") ?? ""; header2 = (string)data.Attribute("header2") ?? ""; footer = (string)data.Attribute("footer") ?? "";
+                menuTable = readMenu; panelTable = readPanel;
+                assets.Clear(); assets.AddRange(icons);
+                RefreshView();
             }
         }
         public bool ShouldSerializeSettingsData() { return true; }
 
-        /// <summary>
-        /// Each sink is called on its own; E_UNEXPECTED from a COM sink (an unhandled host event)
-        /// is swallowed and the next sink still runs.
-        /// </summary>
-        static void Notify(Delegate handlers, Action<Delegate> call)
-        {
-            if (handlers == null) return;
-            foreach (Delegate handler in handlers.GetInvocationList())
-                try { call(handler); }
-                catch (COMException ex) when (ex.ErrorCode == -2147418113 && handler.Target != null && Marshal.IsComObject(handler.Target)) { }
-        }
 
         // ---- ActiveX host ----
 
@@ -454,7 +444,7 @@ namespace AccessSidebar
         int ISidebarPersistStream.InitNew() { return Forward(StreamMap, "InitNew"); }
 
         /// <summary>When hosted as ActiveX, sets the host's dirty bit so the container saves the settings.</summary>
-        void MarkOleSettingsDirty() { if (!loading) DaldaNix.ActiveXHost.MarkDirty(this, false); }
+        void MarkOleSettingsDirty() { DaldaNix.ActiveXHost.MarkDirty(this, false); }
         /// <summary>Asks the client site to save the control now, when hosted as ActiveX.</summary>
         internal void SaveOleSettings() { DaldaNix.ActiveXHost.SaveObject(this); }
 
