@@ -266,10 +266,12 @@ namespace ResourceScheduler
             return copy;
         }
 
-        /// <summary>Validates first and changes all or nothing.</summary>
-        internal void ApplySettings(PlannerSettingsData value)
+        /// <summary>Validates first and changes all or nothing; the control keeps its own copy of value.</summary>
+        internal void ApplySettings(PlannerSettingsData value) { Apply(Copy(value)); }
+
+        /// <summary>Validates next, which the control then owns, and applies it whole.</summary>
+        void Apply(PlannerSettingsData next)
         {
-            PlannerSettingsData next = Copy(value);
             next.Validate();
             bool wasLoading = loading; loading = true;
             try
@@ -283,7 +285,8 @@ namespace ResourceScheduler
             Redraw();
         }
 
-        void Change(Action<PlannerSettingsData> change) { PlannerSettingsData copy = ExportSettings(); change(copy); ApplySettings(copy); }
+        /// <summary>ExportSettings already gives a fresh copy, so it is changed and applied without copying again.</summary>
+        void Change(Action<PlannerSettingsData> change) { PlannerSettingsData copy = ExportSettings(); change(copy); Apply(copy); }
 
         static PlannerSettingsData Copy(PlannerSettingsData value)
         {
@@ -307,7 +310,7 @@ namespace ResourceScheduler
                 using (var text = new StringReader(value)) using (XmlReader reader = XmlReader.Create(text, readerSettings))
                     restored = (PlannerSettingsData)new System.Xml.Serialization.XmlSerializer(typeof(PlannerSettingsData)).Deserialize(reader);
                 loading = true;
-                try { ApplySettings(restored); }
+                try { Apply(restored); }
                 finally { loading = false; }
             }
         }
