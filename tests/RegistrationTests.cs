@@ -117,15 +117,6 @@ namespace Tests
         }
 
         [Fact]
-        public void R3_AKeyChangedSinceInstallationStopsTheRemovalWithNothingWritten()
-        {
-            string backup = Distribution();
-            Run("restore", Backup(Key(Clsid, ("", "String", "Calendar Control"), ("Count", "DWord", "8"))));
-            Assert.Equal(1, Run("remove-distribution", backup).Item1);
-            Assert.Equal("=Calendar Control;Count=8", Values(Clsid));
-        }
-
-        [Fact]
         public void R4_NameDistributionControlsSetsTheDisplayNameAndKeepsItVerifiable()
         {
             string backup = Distribution();

@@ -46,9 +46,9 @@ namespace ResourceScheduler
 
         public PlannerControl()
         {
-            resourceFont = new PlannerTextStyle(this, StyleChanged);
-            bookingFont = new PlannerTextStyle(this, StyleChanged);
-            presets = Enumerable.Range(0, 5).Select(i => new PlannerTextStyle(this, StyleChanged)).ToArray();
+            resourceFont = new PlannerTextStyle(this, TextStyleChanged);
+            bookingFont = new PlannerTextStyle(this, TextStyleChanged);
+            presets = Enumerable.Range(0, 5).Select(i => new PlannerTextStyle(this, TextStyleChanged)).ToArray();
             // The first range is the current week, Monday to Monday.
             DateTime today = DateTime.Today;
             rangeStart = today.AddDays(-(((int)today.DayOfWeek + 6) % 7)); rangeEnd = rangeStart.AddDays(7);
@@ -66,7 +66,7 @@ namespace ResourceScheduler
         public void CollapseAll() { model.SetAllExpanded(false); Redraw(); }
         [Browsable(false)] public string SelectedResourceId { get { return selectedResourceId; } }
         public ResourceAppearance Resources(string id) { return Appearance(model.GetResource(id)); }
-        ResourceAppearance Appearance(Resource r) { return r.Appearance ?? (r.Appearance = new ResourceAppearance(this, r, StyleChanged)); }
+        ResourceAppearance Appearance(Resource r) { return r.Appearance ?? (r.Appearance = new ResourceAppearance(this, r, TextStyleChanged)); }
 
         // ---- Bookings ----
 
@@ -92,7 +92,7 @@ namespace ResourceScheduler
         public BookingAppearance Bookings(string textKey) { return Appearance(model.Get(textKey)); }
         public BookingAppearance BookingsByLong(int key) { return Appearance(model.GetByLong(key)); }
         public BookingAppearance BookingsByGuid(string key) { return Appearance(model.GetByGuid(key)); }
-        BookingAppearance Appearance(Booking b) { return b.Appearance ?? (b.Appearance = new BookingAppearance(this, StyleChanged)); }
+        BookingAppearance Appearance(Booking b) { return b.Appearance ?? (b.Appearance = new BookingAppearance(this, TextStyleChanged)); }
         public void ClearBookings() { model.ClearBookings(); Redraw(); }
         public void RemoveBooking(string key) { model.RemoveBooking(model.Get(key)); Redraw(); }
         public void RemoveBookingByLong(int key) { model.RemoveBooking(model.GetByLong(key)); Redraw(); }
@@ -253,7 +253,7 @@ namespace ResourceScheduler
         [Browsable(false)] public PlannerTextStyle Font4 { get { return presets[3]; } }
         [Browsable(false)] public PlannerTextStyle Font5 { get { return presets[4]; } }
         internal bool IsPreset(PlannerTextStyle style) { return presets.Contains(style); }
-        void StyleChanged() { if (!loading) MarkOleSettingsDirty(); Redraw(); }
+        void TextStyleChanged() { if (!loading) MarkOleSettingsDirty(); Redraw(); }
 
         // ---- Settings as a whole ----
 
