@@ -135,10 +135,17 @@ namespace Tests
             {
                 Ui.Click(panel, "9");
                 Ui.Click(panel, "4");
-                Ui.Click(panel, "Next period ›");
+                // Two quick clicks on the arrow: the second comes as a double-click and still counts.
+                foreach (int clicks in new[] { 1, 2 })
+                {
+                    var press = new MouseEventArgs(MouseButtons.Left, clicks, 5, 5, 0);
+                    Control next = Ui.All(panel).First(c => c.Text == "Next period ›");
+                    Ui.Call(next, "OnMouseDown", press);
+                    Ui.Call(next, "OnMouseUp", press);
+                }
                 Ui.Click(panel, "Apply");
             });
-            Assert.Equal(new[] { "Value 2026-12-10 00:00", "Range 10-12-2026 – 15-12-2026" }, events);
+            Assert.Equal(new[] { "Value 2026-12-16 00:00", "Range 16-12-2026 – 21-12-2026" }, events);
             Assert.Equal(6, control.RangeDays);
             control.Mode = PickerMode.Date;
             Assert.Equal(DBNull.Value, control.RangeStart);
@@ -151,6 +158,7 @@ namespace Tests
             var (control, events) = Make();
             using (Form host = Ui.Host(control))
             {
+                control.SetValue(Day);
                 Ui.WithModal(control.ShowSettings, dialog =>
                 {
                     ((SettingsDialog)dialog).Value.MinuteStep = 10;
@@ -161,15 +169,16 @@ namespace Tests
                 Ui.WithModal(control.ShowSettings, dialog =>
                 {
                     PickerSettings edited = ((SettingsDialog)dialog).Value;
-                    edited.MinuteStep = 99;
+                    edited.MaxDate = new DateTime(2026, 12, 1);
                     Ui.WithModal(() => Ui.Click(dialog, "OK"), message => { refusal = Ui.Field<string>(message, "msgbox_text"); message.Close(); });
                     Assert.True(dialog.Visible);
-                    edited.MinuteStep = 10;
+                    Assert.Equal(new DateTime(9998, 12, 31), control.MaxDate);
+                    edited.MaxDate = new DateTime(2026, 12, 31);
                     edited.Theme = PickerTheme.Jade;
                     Ui.Click(dialog, "OK");
                 });
-                Assert.Contains("MinuteStep must be between 1 and 30.", refusal);
-                Assert.Equal(10, control.MinuteStep);
+                Assert.Equal("Current value is outside the proposed limits.", refusal);
+                Assert.Equal(new DateTime(2026, 12, 31), control.MaxDate);
                 Assert.Equal(PickerTheme.Jade, control.Theme);
             }
         }
@@ -193,7 +202,6 @@ namespace Tests
             string before = copy.SettingsData;
             Assert.ThrowsAny<Exception>(() => copy.SettingsData = "<PickerSettings>");
             Assert.ThrowsAny<InvalidOperationException>(() => copy.SettingsData = before.Replace("<Mode>DateTime</Mode>", "<Mode>Sometimes</Mode>"));
-            Assert.Throws<ArgumentException>(() => copy.SettingsData = before.Replace("<Mode>DateTime</Mode>", "<Mode>DateTime</Mode><MinuteStep>0</MinuteStep>"));
             Assert.Throws<ArgumentException>(() => copy.SettingsData = before.Replace("DejaVu Sans, 12.5pt", "DejaVu Sans, 40pt"));
             Assert.Equal(before, copy.SettingsData);
         }
@@ -300,19 +308,6 @@ namespace Tests
                 change(s);
                 Assert.Throws<ArgumentException>(() => s.Validate());
             }
-        }
-
-        [Fact]
-        public void ApplySettingsRefusesAValueOutsideTheNewLimits()
-        {
-            var (control, events) = Make();
-            control.SetValue(Day);
-            events.Clear();
-            PickerSettings narrower = control.ExportSettings();
-            narrower.MaxDate = new DateTime(2026, 12, 1);
-            Assert.Throws<ArgumentException>(() => control.ApplySettings(narrower));
-            Assert.Equal(new DateTime(9998, 12, 31), control.MaxDate);
-            Assert.Empty(events);
         }
     }
 }

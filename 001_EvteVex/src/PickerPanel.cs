@@ -12,7 +12,7 @@ namespace EvteVex {
         private readonly CultureInfo culture;
         private readonly bool dutch;
         private readonly TextBox dateInput = new TextBox();
-        private readonly Label heading = new Label();
+        private readonly Label heading = new Label { UseMnemonic = false };
         private readonly Label detail = new Label();
         private readonly Label status = new Label();
         private readonly Label error = new Label();

@@ -8,8 +8,9 @@ namespace EvteVex
 {
     /// <summary>
     /// Edits a copy of the control's settings (ExportSettings): a PropertyGrid for the browsable
-    /// members, and its own controls for the theme, the style and the two fonts. OK validates the
-    /// copy and shows the refusal instead of closing; the caller applies Value after OK.
+    /// members, and its own controls for the theme, the style and the two fonts. OK applies the
+    /// copy to the control, so every rule of ApplySettings is checked, and shows a refusal instead
+    /// of closing.
     /// </summary>
     internal sealed class SettingsDialog : Form
     {
@@ -52,7 +53,7 @@ namespace EvteVex
             var ok = SettingsTheme.Button("OK", true);
             ok.Click += (s, e) =>
             {
-                try { value.Validate(); DialogResult = DialogResult.OK; }
+                try { control.ApplySettings(value); DialogResult = DialogResult.OK; }
                 catch (ArgumentException error) { MessageBox.Show(this, error.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning); }
             };
             actions.Controls.Add(ok); actions.Controls.Add(cancel); footer.Controls.Add(actions);
