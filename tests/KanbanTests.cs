@@ -65,12 +65,16 @@ namespace Tests
             var (board, events) = Make();
             using (Form host = Ui.Host(board))
             {
+                Drag(board, new Point(80, 70), new Point(80, 100));
+                Drag(board, new Point(80, 70), new Point(80, 230));
+                Assert.Equal("b@todo,a@todo,c@todo", Order(board, "a", "b", "c"));
                 board.RequestMove("a", "doing");
                 board.RequestPlacement("c", "todo", "b");
                 Drag(board, new Point(80, 70), new Point(270, 60));
                 Assert.Equal(new[]
                 {
-                    "Requested a todo:0>doing:1 before=", "Changed a",
+                    "Requested a todo:0>todo:1 before=c reorder", "Changed a",
+                    "Requested a todo:1>doing:1 before=", "Changed a",
                     "Requested c todo:1>todo:0 before=b reorder", "Changed c",
                     "Requested c todo:0>doing:0 before=d", "Changed c",
                 }, events);
