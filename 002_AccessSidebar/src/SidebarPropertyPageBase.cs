@@ -113,6 +113,8 @@ namespace AccessSidebar
             store = new AccessIconStore(target.Application, target.MenuTableName, target.PanelTableName, target);
             List<IconPickerRow> rows = store.Read();
             picker = new IconPicker(rows, true, store.ReadAssets(), true, store.ReadPanels(), target.Theme, target.CaptionsBelow, target.Header1, target.Header2, target.Footer);
+            // Icons imported here are numbered after the control's own custom icons, as ImportCustomIcon numbers them.
+            foreach (SidebarIcon icon in target.EmbeddedAssets) picker.NextCustomNumber = checked(icon.Number + 1);
             picker.Edited += Edited;
             surface.Controls.Add(new ElementHost { Dock = DockStyle.Fill, Child = picker });
         }
