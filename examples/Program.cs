@@ -132,6 +132,7 @@ internal static class Program
         if (args.Length > 1)
         {
             var print = new ResourceScheduler.PlannerPrintService();
+            System.IO.Directory.CreateDirectory(args[1]);
             int pages = print.PageCount(planner, 1100, 800);
             for (int page = 0; page < pages; page++) print.ExportPage(planner, "Planning", System.IO.Path.Combine(args[1], "page" + (page + 1) + ".png"), page, 1100, 800);
             Print("Printed " + pages + " page(s) to " + args[1]);

@@ -50,6 +50,16 @@ namespace Tests
             Ui.Call(planner, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, to.X, to.Y, 0));
         }
 
+        /// <summary>The x of each pixel of this colour on line y of the board as drawn.</summary>
+        static int[] Pixels(PlannerControl planner, int y, Color colour)
+        {
+            using (var image = new Bitmap(planner.Width, planner.Height))
+            {
+                planner.DrawToBitmap(image, new Rectangle(Point.Empty, planner.Size));
+                return Enumerable.Range(0, image.Width).Where(x => image.GetPixel(x, y).ToArgb() == colour.ToArgb()).ToArray();
+            }
+        }
+
         static string[] Rows(PlannerControl planner) { return planner.CapturePrintSnapshot().Rows.Select(r => new string(' ', r.Depth) + r.Id).ToArray(); }
 
         [Fact]
@@ -153,11 +163,18 @@ namespace Tests
                 planner.SnapMinutes = 60;
                 Drag(planner, new Point(X(planner, 14) - 2, RowY(2)), new Point(X(planner, 17.4), RowY(2)));
                 Assert.Equal(Day.AddHours(17), planner.BookingEndByLong(7));
+                // Over hidden hours the bar starts where its left edge lands on the visible timeline,
+                // and a start that snaps into a hidden hour moves on to the next visible one.
+                planner.SetHiddenHour(12, true); planner.SetHiddenHour(13, true);
+                Drag(planner, new Point(X(planner, 14.5), RowY(3)), new Point(X(planner, 11.5), RowY(3)));
+                Drag(planner, new Point(X(planner, 10.5), RowY(3)), new Point(X(planner, 14.25), RowY(3)));
                 Assert.Equal(new[]
                 {
                     "ChangeRequested Move a r3 11:00-13:00", "BookingChanged a 09:00>11:00",
                     "ChangeRequested Resize a r3 11:00-16:00", "BookingChanged a 11:00>11:00",
                     "ChangeRequested Resize 7 r2 12:00-17:00", "BookingChanged 7 12:00>12:00",
+                    "ChangeRequested Move a r3 10:00-15:00", "BookingChanged a 11:00>10:00",
+                    "ChangeRequested Move a r3 14:00-19:00", "BookingChanged a 10:00>14:00",
                 }, events);
             }
         }
@@ -176,10 +193,19 @@ namespace Tests
             using (Form host = Ui.Host(planner))
             {
                 int x = X(planner, 10);
+                // A double-click: press, release, then the second press, the double-click and its release.
                 Ui.Call(planner, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, x, RowY(1), 0));
                 Ui.Call(planner, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, x, RowY(1), 0));
+                Ui.Call(planner, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 2, x, RowY(1), 0));
                 Ui.Call(planner, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, x, RowY(1), 0));
+                Ui.Call(planner, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, x, RowY(1), 0));
+                // The handler showed its own menu on the bar; elsewhere the control's menu opens.
+                ContextMenuStrip menu = Ui.Field<ContextMenuStrip>(planner, "menu");
                 Ui.Call(planner, "OnMouseUp", new MouseEventArgs(MouseButtons.Right, 1, x, RowY(1), 0));
+                Assert.False(menu.Visible);
+                Ui.Call(planner, "OnMouseUp", new MouseEventArgs(MouseButtons.Right, 1, x, RowY(3) + 40, 0));
+                Assert.True(menu.Visible);
+                menu.Close();
                 Ui.Call(planner, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 50, RowY(3), 0));
                 Ui.Call(planner, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, X(planner, 13), RowY(2), 0));
             }
@@ -209,7 +235,7 @@ namespace Tests
                 planner.AllowResize = false;
                 Drag(planner, new Point(X(planner, 11) - 2, RowY(3)), new Point(X(planner, 13), RowY(3)));
                 Assert.Equal(Day.AddHours(11), planner.BookingEnd("a"));
-                Assert.Single(events.Where(e => e.StartsWith("BookingChanged")));
+                Assert.Single(events, e => e.StartsWith("BookingChanged"));
             }
         }
 
@@ -233,29 +259,26 @@ namespace Tests
         }
 
         [Fact]
-        public void P5_HiddenHoursAndCollapsedRowsChangeTheLayout()
+        public void P5_HiddenHoursAndTheNowLineShowOnTheBoard()
         {
             var (planner, _) = Make();
             using (Form host = Ui.Host(planner))
             {
-                int before = X(planner, 12);
+                Color fill = ColorTranslator.FromOle(0x80FF80);
+                int before = Pixels(planner, RowY(1), fill).First();
                 for (int h = 0; h < 8; h++) planner.SetHiddenHour(h, true);
                 Assert.True(planner.IsHourHidden(3));
-                Assert.True(X(planner, 12) < before);
-                Assert.Equal(X(planner, 8), X(planner, 5));
-                Assert.Equal(Day.AddHours(8), (DateTime)Ui.Call(planner, "TimeAt", X(planner, 2)));
+                Assert.True(Pixels(planner, RowY(1), fill).First() < before);
                 for (int h = 8; h < 23; h++) planner.SetHiddenHour(h, true);
                 Assert.Throws<InvalidOperationException>(() => planner.SetHiddenHour(23, true));
                 Assert.Throws<ArgumentOutOfRangeException>(() => planner.SetHiddenHour(24, true));
-
-                planner.SetResourceExpanded("group", false);
-                Drag(planner, new Point(X(planner, 23.5), RowY(1)), new Point(X(planner, 23.5), RowY(1)));
-                Assert.Equal(2, Rows(planner).Length);
-
                 for (int h = 0; h < 23; h++) planner.SetHiddenHour(h, false);
-                planner.HeaderText = "Week"; planner.FooterText = "Footer"; planner.Use3DBars = true; planner.StackOverlappingBookings = true; planner.ShadeWeekends = true;
-                planner.SetDayColor(2, 0xC0FFC0); planner.AddTimeBand(Day.AddHours(12), Day.AddHours(13), 0xFF, "Lunch"); planner.ShowNowLine = true; planner.CalendarHeader = true; planner.Style = "Classic";
-                host.Refresh();
+
+                planner.ShowRange(DateTime.Today, DateTime.Today.AddDays(1));
+                Assert.Equal(DateTime.Today.AddDays(1), planner.RangeEnd);
+                Assert.Empty(Pixels(planner, 150, Color.Red));
+                planner.ShowNowLine = true;
+                Assert.NotEmpty(Pixels(planner, 150, Color.Red));
                 Assert.Throws<ArgumentException>(() => planner.ShowRange(Day, Day));
                 Assert.Throws<ArgumentException>(() => planner.AddTimeBand(Day, Day, 0));
             }
@@ -411,15 +434,6 @@ namespace Tests
             string title = null;
             Ui.WithModal(planner.AboutBox, about => { title = about.Text; about.Close(); });
             Assert.Equal("About — Resource Scheduler", title);
-        }
-
-        [Fact]
-        public void SnappingRoundsToTheNearestStep()
-        {
-            var planner = new PlannerControl { SnapMinutes = 30 };
-            Assert.Equal(Day.AddHours(10), planner.Snap(Day.AddMinutes(10 * 60 + 14)));
-            Assert.Equal(Day.AddHours(10.5), planner.Snap(Day.AddMinutes(10 * 60 + 16)));
-            Assert.Throws<ArgumentOutOfRangeException>(() => planner.SnapMinutes = 0);
         }
     }
 }

@@ -40,7 +40,7 @@ namespace ResourceScheduler
         public event BookingHintHandler OnHint;
         public event BookingInfoHandler OnProperties;
         public event BookingInfoHandler OnDblClick;
-        public event BookingInfoHandler OnClick;
+        public new event BookingInfoHandler OnClick;
         public event BookingContextMenuHandler OnContextMenu;
         public event ResourceActionHandler OnResourceDblClick;
 
