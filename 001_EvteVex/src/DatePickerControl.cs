@@ -394,7 +394,7 @@ namespace EvteVex
             using (SettingsDialog dialog = new SettingsDialog(this))
                 if (dialog.ShowDialog(new NativeWindowOwner(GetActiveWindow())) == DialogResult.OK)
                 {
-                    ApplySettings(dialog.Value);
+                    // The dialog's OK has applied the settings already, refusals and all.
                     if (persist) SaveOleSettings();
                 }
         }
