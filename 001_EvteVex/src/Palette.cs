@@ -8,10 +8,9 @@ namespace EvteVex {
   internal readonly Color Accent,Soft,Header,Ink,Edge,Muted,Rail;
   internal readonly Color Background,SelectedText;
   /// <summary>
-  /// Takes HTML colour strings; Background and SelectedText are always white for palettes built
-  /// this way.
+  /// Takes HTML colour strings, Background and SelectedText last.
   /// </summary>
-  internal Palette(string a,string s,string h,string i,string e,string m,string r){Accent=C(a);Soft=C(s);Header=C(h);Ink=C(i);Edge=C(e);Muted=C(m);Rail=C(r);Background=Color.White;SelectedText=Color.White;}
+  internal Palette(string a,string s,string h,string i,string e,string m,string r,string b,string t){Accent=C(a);Soft=C(s);Header=C(h);Ink=C(i);Edge=C(e);Muted=C(m);Rail=C(r);Background=C(b);SelectedText=C(t);}
   static Color C(string s){return ColorTranslator.FromHtml(s);}
   private Palette(DaldaNix.ControlPalette p){Accent=p.Accent;Soft=p.Selection;Header=p.Header;Ink=p.Text;Edge=p.Border;Muted=p.Muted;Rail=p.Surface;Background=p.Background;SelectedText=p.SelectedText;}
   private Palette(PickerSettings s){Accent=s.AccentColor;Soft=s.SelectionColor;Header=s.HeaderColor;Ink=s.TextColor;Edge=s.BorderColor;Muted=s.MutedColor;Rail=s.SidebarColor;Background=s.BackgroundColor;SelectedText=s.SelectedTextColor;}
@@ -31,7 +30,7 @@ namespace EvteVex {
   }
   internal static Palette Get(PickerTheme theme){
    // Builds from SystemColors each call so it follows the current high-contrast scheme.
-   if(SystemInformation.HighContrast)return new Palette(ColorTranslator.ToHtml(SystemColors.Highlight),ColorTranslator.ToHtml(SystemColors.Control),ColorTranslator.ToHtml(SystemColors.Window),ColorTranslator.ToHtml(SystemColors.WindowText),ColorTranslator.ToHtml(SystemColors.WindowText),ColorTranslator.ToHtml(SystemColors.WindowText),ColorTranslator.ToHtml(SystemColors.Window));
+   if(SystemInformation.HighContrast)return new Palette(ColorTranslator.ToHtml(SystemColors.Highlight),ColorTranslator.ToHtml(SystemColors.Control),ColorTranslator.ToHtml(SystemColors.Window),ColorTranslator.ToHtml(SystemColors.WindowText),ColorTranslator.ToHtml(SystemColors.WindowText),ColorTranslator.ToHtml(SystemColors.WindowText),ColorTranslator.ToHtml(SystemColors.Window),ColorTranslator.ToHtml(SystemColors.Window),ColorTranslator.ToHtml(SystemColors.HighlightText));
    return All[(int)theme];
   }
  }

@@ -410,9 +410,10 @@ namespace EvteVex {
             if (settings.Mode==PickerMode.Time) return;
             days.SuspendLayout();
             try {
-            // Clear only detaches controls, so each old label and button is disposed first.
-            // Without this, every re-render would leak the previous grid's controls.
-            foreach (Control child in days.Controls.Cast<Control>().ToArray()) child.Dispose();
+            // Clear only detaches controls, so each old label and button is disposed first, and
+            // each header label's own font after it. Without this, every re-render would leak the
+            // previous grid's controls and fonts.
+            foreach (Control child in days.Controls.Cast<Control>().ToArray()) { Font own = child is Label ? child.Font : null; child.Dispose(); own?.Dispose(); }
             days.Controls.Clear();
             int offset=settings.ShowWeekNumbers ? 1 : 0;
             if(offset==1)days.Controls.Add(new Label{Text=L("Wk","Wk"),Dock=DockStyle.Fill,TextAlign=ContentAlignment.MiddleCenter,ForeColor=palette.Muted,
