@@ -66,7 +66,7 @@ internal static class RuntimeRegistration
                 // the element text.
                 var kind = (RegistryValueKind)Enum.Parse(typeof(RegistryValueKind), (string)item.Attribute("kind"));
                 object value = item.Value;
-                if (kind == RegistryValueKind.Binary) { value = Convert.FromBase64String(item.Value); }
+                if (kind == RegistryValueKind.Binary || kind == RegistryValueKind.None || kind == RegistryValueKind.Unknown) { value = Convert.FromBase64String(item.Value); }
                 else if (kind == RegistryValueKind.DWord) { value = int.Parse(item.Value); }
                 else if (kind == RegistryValueKind.QWord) { value = long.Parse(item.Value); }
                 else if (kind == RegistryValueKind.MultiString) { value = item.Elements("item").Select(entry => entry.Value).ToArray(); }
