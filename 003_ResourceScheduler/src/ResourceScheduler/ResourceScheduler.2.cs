@@ -113,8 +113,8 @@ namespace ResourceScheduler
 			// HH:mm", so 5 March 2024 at 14:07 shows as "05-03-2024 14:07" whatever the user's
 			// culture. A null booking text or resource text just leaves its line empty.
 			this.Text = booking.Text + System.Environment.NewLine + booking.ResourceText +
-						System.Environment.NewLine + "From: " + booking.Start.ToString("dd-MM-yyyy HH:mm") +
-						System.Environment.NewLine + "To: " + booking.End.ToString("dd-MM-yyyy HH:mm");
+						System.Environment.NewLine + "From: " + booking.Start.ToString("dd-MM-yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture) +
+						System.Environment.NewLine + "To: " + booking.End.ToString("dd-MM-yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 	}
