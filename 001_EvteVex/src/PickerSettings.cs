@@ -1,4 +1,6 @@
-using System; using System.Collections; using System.Collections.Generic; using System.Diagnostics; using System.Drawing; using System.Drawing.Drawing2D; using System.Globalization; using System.IO; using System.Reflection; using System.Runtime.InteropServices; using System.Security.Cryptography; using System.Text; using System.Text.RegularExpressions; using System.Threading; using System.Windows.Forms; using System.Xml.Serialization;
+using System;
+using System.Drawing;
+using System.Globalization;
 namespace EvteVex {
  /// <summary>
  /// Restricts the designer drop-down to the two listed style names.

@@ -1,12 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
-using System.Drawing.Drawing2D;
-using System.IO;
 using System.Linq;
-using System.Windows.Forms;
 using System.Reflection;
-using System.Collections;
 namespace AccessSidebar {
 internal sealed class AccessIconStore:IIconAssetStore,IIconStore,IIconPreviewStore{
     readonly object application;readonly string table,panelTable,database;

@@ -1,8 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using System.Security.Cryptography;
-using Microsoft.Win32;
-using System.Windows.Forms;
 
 namespace ResourceScheduler
 {

@@ -1,10 +1,5 @@
-using Microsoft.Win32;
 using System;
-using System.Drawing;
-using System.Drawing.Printing;
 using System.Runtime.InteropServices;
-using System.Runtime.InteropServices.Expando;
-using System.Windows.Forms;
 
 namespace ResourceScheduler
 {

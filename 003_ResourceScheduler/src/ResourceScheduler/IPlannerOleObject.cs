@@ -1,6 +1,4 @@
 using System;
-using System.Drawing.Drawing2D;
-using System.Windows.Forms;
 using System.Runtime.InteropServices;
 
 namespace ResourceScheduler

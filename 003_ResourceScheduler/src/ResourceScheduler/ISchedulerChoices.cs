@@ -1,7 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using System.Runtime.InteropServices.Expando;
-using System.Windows.Forms;
 
 namespace ResourceScheduler
 {

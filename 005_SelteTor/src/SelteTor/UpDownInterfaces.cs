@@ -1,10 +1,5 @@
 using System;
-using System.Drawing.Design;
 using System.Runtime.InteropServices;
-using System.Resources;
-using SelteTor.My.Resources;
-using System.ComponentModel;
-using System.Windows.Forms;
 
 namespace SelteTor;
 

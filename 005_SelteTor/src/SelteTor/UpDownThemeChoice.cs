@@ -1,8 +1,4 @@
-using System.Drawing.Design;
 using System.Runtime.InteropServices;
-using System.Resources;
-using SelteTor.My.Resources;
-using System.Windows.Forms;
 
 namespace SelteTor;
 
