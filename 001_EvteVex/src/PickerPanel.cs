@@ -149,9 +149,8 @@ namespace EvteVex {
             if (timePart) {
             var time = new Panel { Dock=datePart ? DockStyle.Right : DockStyle.Fill, Width=timeWidth,
                 Padding=new Padding(10), BackColor=palette.Background };
-            var atime=new Label{Text=L("TIME","TIJD"),Location=new Point(12,18),Width=120,ForeColor=palette.Muted,
-                Font=new Font("Segoe UI",11.33f,FontStyle.Bold,GraphicsUnit.Pixel)};
-            time.Controls.Add(atime);
+            time.Controls.Add(new Label{Text=L("TIME","TIJD"),Location=new Point(12,18),Width=120,ForeColor=palette.Muted,
+                Font=new Font("Segoe UI",11.33f,FontStyle.Bold,GraphicsUnit.Pixel)});
             clock.SetBounds(12,42,timeWidth-24,34);
             clock.Font=new Font("Segoe UI",26.67f,FontStyle.Regular,GraphicsUnit.Pixel);
             clock.ForeColor=palette.Accent; time.Controls.Add(clock);
@@ -431,13 +430,13 @@ namespace EvteVex {
                     int isoWeek=Dates.IsoWeek(rowStart);
                     // rowStart is declared inside the loop, so each week button captures its own
                     // Monday rather than the last row's.
-                    var W=Button(isoWeek.ToString(),()=>Pick(rowStart,true)); W.Dock=DockStyle.Fill; W.Margin=new Padding(1,2,4,2);
-                    W.Fill=week!=null && week.Value==rowStart ? palette.Accent : palette.Header;
-                    W.Ink=week!=null && week.Value==rowStart ? palette.SelectedText : (IsClassic ? palette.Ink : palette.Accent);
+                    var weekButton=Button(isoWeek.ToString(),()=>Pick(rowStart,true)); weekButton.Dock=DockStyle.Fill; weekButton.Margin=new Padding(1,2,4,2);
+                    weekButton.Fill=week!=null && week.Value==rowStart ? palette.Accent : palette.Header;
+                    weekButton.Ink=week!=null && week.Value==rowStart ? palette.SelectedText : (IsClassic ? palette.Ink : palette.Accent);
                     // A week button is enabled only when both its Monday and its Sunday are
                     // allowed, the same rule the week shortcuts use.
-                    W.Enabled=Dates.Allowed(rowStart,settings)&&Dates.Allowed(rowStart.AddDays(6),settings);W.AccessibleName=L("Select week ","Selecteer week ")+isoWeek;
-                    days.Controls.Add(W,0,row+1);
+                    weekButton.Enabled=Dates.Allowed(rowStart,settings)&&Dates.Allowed(rowStart.AddDays(6),settings);weekButton.AccessibleName=L("Select week ","Selecteer week ")+isoWeek;
+                    days.Controls.Add(weekButton,0,row+1);
                 }
                 for(int n=0;n<7;n++) {
                     DateTime date=rowStart.AddDays(n);

@@ -14,9 +14,9 @@ namespace AccessSidebar
             {
                 // OnLoad reads the whole image before the using block disposes the stream; a lazy
                 // cache option would read from a closed stream.
-                var iframe = BitmapFrame.Create(iconStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
-                iframe.Freeze();
-                Icon = iframe;
+                var iconFrame = BitmapFrame.Create(iconStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
+                iconFrame.Freeze();
+                Icon = iconFrame;
             }
 
             // IntPtr.Size is 4 or 8 bytes, so this shows 32 or 64.

@@ -96,9 +96,9 @@ namespace AccessSidebar
             SidebarPropertyPageBase page = pages[index]; TabPage tab = tabs.TabPages[index];
             // The page receives a one-element array holding the control's IUnknown; both the array
             // and the added reference are freed once SetObjects returns.
-            IntPtr object0 = Marshal.GetIUnknownForObject(target), objects = Marshal.AllocCoTaskMem(IntPtr.Size);
-            try { Marshal.WriteIntPtr(objects, object0); Marshal.ThrowExceptionForHR(page.SetObjects(1, objects)); }
-            finally { Marshal.FreeCoTaskMem(objects); Marshal.Release(object0); }
+            IntPtr unknown = Marshal.GetIUnknownForObject(target), objects = Marshal.AllocCoTaskMem(IntPtr.Size);
+            try { Marshal.WriteIntPtr(objects, unknown); Marshal.ThrowExceptionForHR(page.SetObjects(1, objects)); }
+            finally { Marshal.FreeCoTaskMem(objects); Marshal.Release(unknown); }
             // Only the size is used, so the page's title string is freed at once.
             PageInfo info; Marshal.ThrowExceptionForHR(page.GetPageInfo(out info)); Marshal.FreeCoTaskMem(info.Title);
             PageRect rect = new PageRect { Right=info.Width, Bottom=info.Height };

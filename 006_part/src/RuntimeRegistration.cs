@@ -444,15 +444,15 @@ internal static class RuntimeRegistration
                 {
                     ITypeInfo type;
                     library.GetTypeInfo(index, out type);
-                    IntPtr attributesPointer2;
-                    type.GetTypeAttr(out attributesPointer2);
+                    IntPtr typeAttributesPointer;
+                    type.GetTypeAttr(out typeAttributesPointer);
                     try
                     {
-                        var attributes = (System.Runtime.InteropServices.ComTypes.TYPEATTR)Marshal.PtrToStructure(attributesPointer2, typeof(System.Runtime.InteropServices.ComTypes.TYPEATTR));
+                        var attributes = (System.Runtime.InteropServices.ComTypes.TYPEATTR)Marshal.PtrToStructure(typeAttributesPointer, typeof(System.Runtime.InteropServices.ComTypes.TYPEATTR));
                         if (attributes.typekind == System.Runtime.InteropServices.ComTypes.TYPEKIND.TKIND_DISPATCH || attributes.typekind == System.Runtime.InteropServices.ComTypes.TYPEKIND.TKIND_INTERFACE)
                         { paths.Add(@"Interface\" + attributes.guid.ToString("B")); }
                     }
-                    finally { type.ReleaseTypeAttr(attributesPointer2); Marshal.ReleaseComObject(type); }
+                    finally { type.ReleaseTypeAttr(typeAttributesPointer); Marshal.ReleaseComObject(type); }
                 }
             }
             finally { Marshal.ReleaseComObject(library); }
