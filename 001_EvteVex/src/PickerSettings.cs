@@ -1,14 +1,16 @@
 using System;
+using System.ComponentModel;
 using System.Drawing;
 using System.Globalization;
+using System.Xml.Serialization;
 namespace EvteVex {
  /// <summary>
  /// Restricts the designer drop-down to the two listed style names.
  /// </summary>
- public sealed class PickerStyleConverter:System.ComponentModel.StringConverter{
-  public override bool GetStandardValuesSupported(System.ComponentModel.ITypeDescriptorContext c){return true;}
-  public override bool GetStandardValuesExclusive(System.ComponentModel.ITypeDescriptorContext c){return true;}
-  public override System.ComponentModel.TypeConverter.StandardValuesCollection GetStandardValues(System.ComponentModel.ITypeDescriptorContext c){return new System.ComponentModel.TypeConverter.StandardValuesCollection(new[]{"Modern","Classic"});}
+ public sealed class PickerStyleConverter:StringConverter{
+  public override bool GetStandardValuesSupported(ITypeDescriptorContext c){return true;}
+  public override bool GetStandardValuesExclusive(ITypeDescriptorContext c){return true;}
+  public override TypeConverter.StandardValuesCollection GetStandardValues(ITypeDescriptorContext c){return new TypeConverter.StandardValuesCollection(new[]{"Modern","Classic"});}
  }
  public sealed class PickerSettings {
   private PickerTheme theme;
@@ -16,42 +18,42 @@ namespace EvteVex {
   /// Classic is mapped to Turquoise. Any theme assignment clears all colour overrides, so set Theme
   /// before setting individual colours.
   /// </summary>
-  [System.ComponentModel.Browsable(false)][System.ComponentModel.Category("Appearance")][System.ComponentModel.DefaultValue(PickerTheme.Turquoise)] public PickerTheme Theme{get{return theme;}set{theme=value==PickerTheme.Classic?PickerTheme.Turquoise:value;ResetThemeColors();}}
-  [System.ComponentModel.Browsable(false)][System.ComponentModel.Category("Appearance")][System.ComponentModel.DefaultValue("Modern")][System.ComponentModel.TypeConverter(typeof(PickerStyleConverter))] public string PickerStyle {get;set;}="Modern";
+  [Browsable(false)][Category("Appearance")][DefaultValue(PickerTheme.Turquoise)] public PickerTheme Theme{get{return theme;}set{theme=value==PickerTheme.Classic?PickerTheme.Turquoise:value;ResetThemeColors();}}
+  [Browsable(false)][Category("Appearance")][DefaultValue("Modern")][TypeConverter(typeof(PickerStyleConverter))] public string PickerStyle {get;set;}="Modern";
   /// <summary>
   /// Validate accepts only version 1.
   /// </summary>
-  [System.ComponentModel.Browsable(false)] public int Version {get;set;}=1;
-  [System.ComponentModel.Category("Input")][System.ComponentModel.DefaultValue(PickerMode.Date)] public PickerMode Mode {get;set;}
-  [System.ComponentModel.Category("Input")][System.ComponentModel.DefaultValue("dd-MM-yyyy")][System.ComponentModel.Description("For example dd-MM-yyyy, yyyy-MM-dd or MM/dd/yyyy. Dutch dd-mm-jjjj is also accepted.")] public string DateFormat {get;set;}="dd-MM-yyyy";
-  [System.ComponentModel.Category("Input")][System.ComponentModel.DefaultValue("en-GB")][System.ComponentModel.TypeConverter(typeof(CultureNameConverter))][System.ComponentModel.Description("Choose a culture or type a Windows culture name, for example nl-NL or en-GB.")] public string CultureName {get;set;}="en-GB";
-  [System.ComponentModel.Category("Calendar")][System.ComponentModel.DefaultValue(false)][System.ComponentModel.Description("Show years newest first.")] public bool YearsDescending{get;set;}
+  [Browsable(false)] public int Version {get;set;}=1;
+  [Category("Input")][DefaultValue(PickerMode.Date)] public PickerMode Mode {get;set;}
+  [Category("Input")][DefaultValue("dd-MM-yyyy")][Description("For example dd-MM-yyyy, yyyy-MM-dd or MM/dd/yyyy. Dutch dd-mm-jjjj is also accepted.")] public string DateFormat {get;set;}="dd-MM-yyyy";
+  [Category("Input")][DefaultValue("en-GB")][TypeConverter(typeof(CultureNameConverter))][Description("Choose a culture or type a Windows culture name, for example nl-NL or en-GB.")] public string CultureName {get;set;}="en-GB";
+  [Category("Calendar")][DefaultValue(false)][Description("Show years newest first.")] public bool YearsDescending{get;set;}
   /// <summary>
   /// Stores the colour as an OLE integer so it serialises; null means the theme colour is used. The
   /// same pattern applies to every *Override below.
   /// </summary>
-  [System.ComponentModel.Browsable(false)] public System.Nullable<int> AccentOverride{get;set;}
+  [Browsable(false)] public int? AccentOverride{get;set;}
   /// <summary>
   /// Alpha is dropped by the OLE form, so only fully opaque colours are accepted. The other colour
   /// properties follow the same rule.
   /// </summary>
-  [System.Xml.Serialization.XmlIgnore][System.ComponentModel.Category("Colors")][System.ComponentModel.Description("Overrides this control only. Reset theme colors restores the original palette.")] public Color AccentColor{get{return AccentOverride.HasValue?ColorTranslator.FromOle(AccentOverride.Value):Palette.Default(this).Accent;}set{if(value.IsEmpty||value.A!=255)throw new ArgumentException("Choose an opaque color.");AccentOverride=ColorTranslator.ToOle(value);}}
-  [System.ComponentModel.Browsable(false)] public System.Nullable<int> SelectionOverride{get;set;}
-  [System.Xml.Serialization.XmlIgnore][System.ComponentModel.Category("Colors")][System.ComponentModel.Description("Overrides this control only. Reset theme colors restores the original palette.")] public Color SelectionColor{get{return SelectionOverride.HasValue?ColorTranslator.FromOle(SelectionOverride.Value):Palette.Default(this).Soft;}set{if(value.IsEmpty||value.A!=255)throw new ArgumentException("Choose an opaque color.");SelectionOverride=ColorTranslator.ToOle(value);}}
-  [System.ComponentModel.Browsable(false)] public System.Nullable<int> HeaderOverride{get;set;}
-  [System.Xml.Serialization.XmlIgnore][System.ComponentModel.Category("Colors")][System.ComponentModel.Description("Overrides this control only. Reset theme colors restores the original palette.")] public Color HeaderColor{get{return HeaderOverride.HasValue?ColorTranslator.FromOle(HeaderOverride.Value):Palette.Default(this).Header;}set{if(value.IsEmpty||value.A!=255)throw new ArgumentException("Choose an opaque color.");HeaderOverride=ColorTranslator.ToOle(value);}}
-  [System.ComponentModel.Browsable(false)] public System.Nullable<int> TextOverride{get;set;}
-  [System.Xml.Serialization.XmlIgnore][System.ComponentModel.Category("Colors")][System.ComponentModel.Description("Overrides this control only. Reset theme colors restores the original palette.")] public Color TextColor{get{return TextOverride.HasValue?ColorTranslator.FromOle(TextOverride.Value):Palette.Default(this).Ink;}set{if(value.IsEmpty||value.A!=255)throw new ArgumentException("Choose an opaque color.");TextOverride=ColorTranslator.ToOle(value);}}
-  [System.ComponentModel.Browsable(false)] public System.Nullable<int> BorderOverride{get;set;}
-  [System.Xml.Serialization.XmlIgnore][System.ComponentModel.Category("Colors")][System.ComponentModel.Description("Overrides this control only. Reset theme colors restores the original palette.")] public Color BorderColor{get{return BorderOverride.HasValue?ColorTranslator.FromOle(BorderOverride.Value):Palette.Default(this).Edge;}set{if(value.IsEmpty||value.A!=255)throw new ArgumentException("Choose an opaque color.");BorderOverride=ColorTranslator.ToOle(value);}}
-  [System.ComponentModel.Browsable(false)] public System.Nullable<int> MutedOverride{get;set;}
-  [System.Xml.Serialization.XmlIgnore][System.ComponentModel.Category("Colors")][System.ComponentModel.Description("Overrides this control only. Reset theme colors restores the original palette.")] public Color MutedColor{get{return MutedOverride.HasValue?ColorTranslator.FromOle(MutedOverride.Value):Palette.Default(this).Muted;}set{if(value.IsEmpty||value.A!=255)throw new ArgumentException("Choose an opaque color.");MutedOverride=ColorTranslator.ToOle(value);}}
-  [System.ComponentModel.Browsable(false)] public System.Nullable<int> SidebarOverride{get;set;}
-  [System.Xml.Serialization.XmlIgnore][System.ComponentModel.Category("Colors")][System.ComponentModel.Description("Overrides this control only. Reset theme colors restores the original palette.")] public Color SidebarColor{get{return SidebarOverride.HasValue?ColorTranslator.FromOle(SidebarOverride.Value):Palette.Default(this).Rail;}set{if(value.IsEmpty||value.A!=255)throw new ArgumentException("Choose an opaque color.");SidebarOverride=ColorTranslator.ToOle(value);}}
-  [System.ComponentModel.Browsable(false)] public System.Nullable<int> BackgroundOverride{get;set;}
-  [System.Xml.Serialization.XmlIgnore][System.ComponentModel.Category("Colors")][System.ComponentModel.Description("Overrides this control only. Reset theme colors restores the original palette.")] public Color BackgroundColor{get{return BackgroundOverride.HasValue?ColorTranslator.FromOle(BackgroundOverride.Value):Palette.Default(this).Background;}set{if(value.IsEmpty||value.A!=255)throw new ArgumentException("Choose an opaque color.");BackgroundOverride=ColorTranslator.ToOle(value);}}
-  [System.ComponentModel.Browsable(false)] public System.Nullable<int> SelectedTextOverride{get;set;}
-  [System.Xml.Serialization.XmlIgnore][System.ComponentModel.Category("Colors")][System.ComponentModel.Description("Overrides this control only. Reset theme colors restores the original palette.")] public Color SelectedTextColor{get{return SelectedTextOverride.HasValue?ColorTranslator.FromOle(SelectedTextOverride.Value):Palette.Default(this).SelectedText;}set{if(value.IsEmpty||value.A!=255)throw new ArgumentException("Choose an opaque color.");SelectedTextOverride=ColorTranslator.ToOle(value);}}
+  [XmlIgnore][Category("Colors")][Description("Overrides this control only. Reset theme colors restores the original palette.")] public Color AccentColor{get{return AccentOverride.HasValue?ColorTranslator.FromOle(AccentOverride.Value):Palette.Default(this).Accent;}set{if(value.IsEmpty||value.A!=255)throw new ArgumentException("Choose an opaque color.");AccentOverride=ColorTranslator.ToOle(value);}}
+  [Browsable(false)] public int? SelectionOverride{get;set;}
+  [XmlIgnore][Category("Colors")][Description("Overrides this control only. Reset theme colors restores the original palette.")] public Color SelectionColor{get{return SelectionOverride.HasValue?ColorTranslator.FromOle(SelectionOverride.Value):Palette.Default(this).Soft;}set{if(value.IsEmpty||value.A!=255)throw new ArgumentException("Choose an opaque color.");SelectionOverride=ColorTranslator.ToOle(value);}}
+  [Browsable(false)] public int? HeaderOverride{get;set;}
+  [XmlIgnore][Category("Colors")][Description("Overrides this control only. Reset theme colors restores the original palette.")] public Color HeaderColor{get{return HeaderOverride.HasValue?ColorTranslator.FromOle(HeaderOverride.Value):Palette.Default(this).Header;}set{if(value.IsEmpty||value.A!=255)throw new ArgumentException("Choose an opaque color.");HeaderOverride=ColorTranslator.ToOle(value);}}
+  [Browsable(false)] public int? TextOverride{get;set;}
+  [XmlIgnore][Category("Colors")][Description("Overrides this control only. Reset theme colors restores the original palette.")] public Color TextColor{get{return TextOverride.HasValue?ColorTranslator.FromOle(TextOverride.Value):Palette.Default(this).Ink;}set{if(value.IsEmpty||value.A!=255)throw new ArgumentException("Choose an opaque color.");TextOverride=ColorTranslator.ToOle(value);}}
+  [Browsable(false)] public int? BorderOverride{get;set;}
+  [XmlIgnore][Category("Colors")][Description("Overrides this control only. Reset theme colors restores the original palette.")] public Color BorderColor{get{return BorderOverride.HasValue?ColorTranslator.FromOle(BorderOverride.Value):Palette.Default(this).Edge;}set{if(value.IsEmpty||value.A!=255)throw new ArgumentException("Choose an opaque color.");BorderOverride=ColorTranslator.ToOle(value);}}
+  [Browsable(false)] public int? MutedOverride{get;set;}
+  [XmlIgnore][Category("Colors")][Description("Overrides this control only. Reset theme colors restores the original palette.")] public Color MutedColor{get{return MutedOverride.HasValue?ColorTranslator.FromOle(MutedOverride.Value):Palette.Default(this).Muted;}set{if(value.IsEmpty||value.A!=255)throw new ArgumentException("Choose an opaque color.");MutedOverride=ColorTranslator.ToOle(value);}}
+  [Browsable(false)] public int? SidebarOverride{get;set;}
+  [XmlIgnore][Category("Colors")][Description("Overrides this control only. Reset theme colors restores the original palette.")] public Color SidebarColor{get{return SidebarOverride.HasValue?ColorTranslator.FromOle(SidebarOverride.Value):Palette.Default(this).Rail;}set{if(value.IsEmpty||value.A!=255)throw new ArgumentException("Choose an opaque color.");SidebarOverride=ColorTranslator.ToOle(value);}}
+  [Browsable(false)] public int? BackgroundOverride{get;set;}
+  [XmlIgnore][Category("Colors")][Description("Overrides this control only. Reset theme colors restores the original palette.")] public Color BackgroundColor{get{return BackgroundOverride.HasValue?ColorTranslator.FromOle(BackgroundOverride.Value):Palette.Default(this).Background;}set{if(value.IsEmpty||value.A!=255)throw new ArgumentException("Choose an opaque color.");BackgroundOverride=ColorTranslator.ToOle(value);}}
+  [Browsable(false)] public int? SelectedTextOverride{get;set;}
+  [XmlIgnore][Category("Colors")][Description("Overrides this control only. Reset theme colors restores the original palette.")] public Color SelectedTextColor{get{return SelectedTextOverride.HasValue?ColorTranslator.FromOle(SelectedTextOverride.Value):Palette.Default(this).SelectedText;}set{if(value.IsEmpty||value.A!=255)throw new ArgumentException("Choose an opaque color.");SelectedTextOverride=ColorTranslator.ToOle(value);}}
   /// <summary>
   /// Clears every override so all colours fall back to the current theme.
   /// </summary>
@@ -107,14 +109,14 @@ namespace EvteVex {
   /// </summary>
   internal string InputFontData{get;set;}="Segoe UI, 10pt";
   internal string PopupFontData{get;set;}="Segoe UI, 10pt";
-  [System.ComponentModel.Category("Calendar")][System.ComponentModel.DefaultValue(true)] public bool ShowWeekNumbers{get;set;}=true;
-  [System.ComponentModel.Category("Calendar")][System.ComponentModel.DefaultValue(true)] public bool ShowShortcuts{get;set;}=true;
-  [System.ComponentModel.Category("Input")][System.ComponentModel.DefaultValue(true)] public bool AllowNull{get;set;}=true;
+  [Category("Calendar")][DefaultValue(true)] public bool ShowWeekNumbers{get;set;}=true;
+  [Category("Calendar")][DefaultValue(true)] public bool ShowShortcuts{get;set;}=true;
+  [Category("Input")][DefaultValue(true)] public bool AllowNull{get;set;}=true;
   /// <summary>
   /// The limit of 1–30 is enforced only in Validate, not in the setter.
   /// </summary>
-  [System.ComponentModel.Category("Input")][System.ComponentModel.DefaultValue(5)][System.ComponentModel.Description("Minutes between suggestions. Typed input can use any minute.")] public int MinuteStep{get;set;}=5;
-  [System.ComponentModel.Category("Input")] public DateTime MinDate{get;set;}=new DateTime(100,1,1);
-  [System.ComponentModel.Category("Input")] public DateTime MaxDate{get;set;}=new DateTime(9998,12,31);
+  [Category("Input")][DefaultValue(5)][Description("Minutes between suggestions. Typed input can use any minute.")] public int MinuteStep{get;set;}=5;
+  [Category("Input")] public DateTime MinDate{get;set;}=new DateTime(100,1,1);
+  [Category("Input")] public DateTime MaxDate{get;set;}=new DateTime(9998,12,31);
  }
 }

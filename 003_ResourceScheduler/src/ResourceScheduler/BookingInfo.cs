@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Runtime.InteropServices;
 
 namespace ResourceScheduler
 {
@@ -8,10 +10,10 @@ namespace ResourceScheduler
 	/// <summary>
 	/// Information about a booking that is pending to be shown as a hint.
 	/// </summary>
-	[System.Runtime.InteropServices.ComVisible(true)]
-	[System.Runtime.InteropServices.Guid("CA57A0DC-3D31-46C8-BE94-1A14AF789FE7")]
-	[System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.None)]
-	[System.Runtime.InteropServices.ComDefaultInterface(typeof(IBookingInfo))]
+	[ComVisible(true)]
+	[Guid("CA57A0DC-3D31-46C8-BE94-1A14AF789FE7")]
+	[ClassInterface(ClassInterfaceType.None)]
+	[ComDefaultInterface(typeof(IBookingInfo))]
 	public sealed class BookingInfo : IBookingInfo
 	{
 		/// <summary>
@@ -84,10 +86,10 @@ namespace ResourceScheduler
 	/// <summary>
 	/// An object that has information about the hint to show.
 	/// </summary>
-	[System.Runtime.InteropServices.ComVisible(true)]
-	[System.Runtime.InteropServices.Guid("B82C7738-42F8-4239-97EA-A13B6A573C25")]
-	[System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.None)]
-	[System.Runtime.InteropServices.ComDefaultInterface(typeof(IBookingHint))]
+	[ComVisible(true)]
+	[Guid("B82C7738-42F8-4239-97EA-A13B6A573C25")]
+	[ClassInterface(ClassInterfaceType.None)]
+	[ComDefaultInterface(typeof(IBookingHint))]
 	public sealed class BookingHint : IBookingHint
 	{
 		/// <summary>
@@ -112,9 +114,9 @@ namespace ResourceScheduler
 			// joined by Environment.NewLine. Start and end use the fixed pattern "dd-MM-yyyy
 			// HH:mm", so 5 March 2024 at 14:07 shows as "05-03-2024 14:07" whatever the user's
 			// culture. A null booking text or resource text just leaves its line empty.
-			this.Text = booking.Text + System.Environment.NewLine + booking.ResourceText +
-						System.Environment.NewLine + "From: " + booking.Start.ToString("dd-MM-yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture) +
-						System.Environment.NewLine + "To: " + booking.End.ToString("dd-MM-yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture);
+			this.Text = booking.Text + Environment.NewLine + booking.ResourceText +
+						Environment.NewLine + "From: " + booking.Start.ToString("dd-MM-yyyy HH:mm", CultureInfo.InvariantCulture) +
+						Environment.NewLine + "To: " + booking.End.ToString("dd-MM-yyyy HH:mm", CultureInfo.InvariantCulture);
 		}
 
 	}

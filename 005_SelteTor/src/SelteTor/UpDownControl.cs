@@ -414,21 +414,21 @@ namespace SelteTor
             // The version "1", four numbers in invariant culture, four booleans and the theme
             // name, joined by '|'. The theme name must not contain '|', or the field count
             // changes.
-            get { return string.Join("|", "1", minimum.ToString(System.Globalization.CultureInfo.InvariantCulture), maximum.ToString(System.Globalization.CultureInfo.InvariantCulture), current.ToString(System.Globalization.CultureInfo.InvariantCulture), increment.ToString(System.Globalization.CultureInfo.InvariantCulture), wrap, horizontal, showValue, readOnly, theme); }
+            get { return string.Join("|", "1", minimum.ToString(CultureInfo.InvariantCulture), maximum.ToString(CultureInfo.InvariantCulture), current.ToString(CultureInfo.InvariantCulture), increment.ToString(CultureInfo.InvariantCulture), wrap, horizontal, showValue, readOnly, theme); }
             set
             {
                 // Empty or null data keeps the current settings. Anything else must have exactly
                 // ten parts with version "1".
                 if (string.IsNullOrEmpty(value)) return; string[] parts = value.Split('|');
                 if (parts.Length != 10 || parts[0] != "1") throw new ArgumentException("Invalid settings version.");
-                int lower = int.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture), upper = int.Parse(parts[2], System.Globalization.CultureInfo.InvariantCulture), val = int.Parse(parts[3], System.Globalization.CultureInfo.InvariantCulture), inc = int.Parse(parts[4], System.Globalization.CultureInfo.InvariantCulture);
-                bool w = bool.Parse(parts[5]), hz = bool.Parse(parts[6]), sv = bool.Parse(parts[7]), ro = bool.Parse(parts[8]); string th = DaldaNix.ControlThemes.Normalize(parts[9]);
+                int lower = int.Parse(parts[1], CultureInfo.InvariantCulture), upper = int.Parse(parts[2], CultureInfo.InvariantCulture), number = int.Parse(parts[3], CultureInfo.InvariantCulture), step = int.Parse(parts[4], CultureInfo.InvariantCulture);
+                bool wraps = bool.Parse(parts[5]), isHorizontal = bool.Parse(parts[6]), showsValue = bool.Parse(parts[7]), isReadOnly = bool.Parse(parts[8]); string themeName = DaldaNix.ControlThemes.Normalize(parts[9]);
                 // Every field is checked before any is applied, so bad data leaves the control
                 // unchanged.
-                if (lower > upper || val < lower || val > upper || inc <= 0) throw new ArgumentException("Invalid settings range.");
+                if (lower > upper || number < lower || number > upper || step <= 0) throw new ArgumentException("Invalid settings range.");
                 // Fields are set directly instead of through the properties, so loading raises no
                 // Change event and does not call Dirty for each field.
-                loading = true; try { minimum = lower; maximum = upper; current = val; increment = inc; wrap = w; horizontal = hz; showValue = sv; readOnly = ro; theme = th; editor.Visible = sv; editor.ReadOnly = ro; editor.Text = val.ToString(CultureInfo.CurrentCulture); LayoutEditor(); }
+                loading = true; try { minimum = lower; maximum = upper; current = number; increment = step; wrap = wraps; horizontal = isHorizontal; showValue = showsValue; readOnly = isReadOnly; theme = themeName; editor.Visible = showsValue; editor.ReadOnly = isReadOnly; editor.Text = number.ToString(CultureInfo.CurrentCulture); LayoutEditor(); }
                 finally { loading = false; }
                 Dirty();
             }
