@@ -20,7 +20,7 @@ namespace ResourceScheduler
         static PlannerPrintSnapshot Snapshot(object scheduler)
         {
             var planner = scheduler as PlannerControl;
-            if (!(scheduler is PlannerControl)) throw new ArgumentException("Pass the existing scheduler control.");
+            if (planner == null) throw new ArgumentException("Pass the existing scheduler control.");
             return planner.CapturePrintSnapshot();
         }
         static PrintDocument Document(PlannerPrintSnapshot snapshot, string title)
@@ -84,12 +84,12 @@ namespace ResourceScheduler
         {
             var culture = CultureInfo.GetCultureInfo("nl-NL");
             int rowsPerPage = RowsPerPage(bounds.Height);
-            int horizontalPages = Math.Max(1, (Rows.Length + rowsPerPage - 1) / rowsPerPage);
+            int rowPages = Math.Max(1, (Rows.Length + rowsPerPage - 1) / rowsPerPage);
             if (page < 0 || page >= PageCount(bounds.Width, bounds.Height)) throw new ArgumentOutOfRangeException("page");
             // Row pages vary fastest, so each week is printed completely, with all its rows,
             // before the next week starts.
-            int firstRow = (page % horizontalPages) * rowsPerPage;
-            int dayPage = page / horizontalPages;
+            int firstRow = (page % rowPages) * rowsPerPage;
+            int dayPage = page / rowPages;
             var pageStart = Start.AddDays(7 * dayPage); var pageEnd = pageStart.AddDays(7);
             // The last week is cut off at End so the time scale covers only the planned period.
             if (pageEnd > End) pageEnd = End;
@@ -99,17 +99,17 @@ namespace ResourceScheduler
               // The end date is shown one tick earlier so an end at midnight prints as the
               // previous day.
               g.DrawString(pageStart.ToString("dd-MM-yyyy", culture) + " t/m " + pageEnd.AddTicks(-1).ToString("dd-MM-yyyy", culture), font, Brushes.Black, bounds.Left, bounds.Top + 26);
-              int rowsOnPage = Math.Min(rowsPerPage, Rows.Length - firstRow); int y0 = bounds.Top + Header; double duration = (pageEnd - pageStart).TotalSeconds;
+              int rowsOnPage = Math.Min(rowsPerPage, Rows.Length - firstRow); int gridTop = bounds.Top + Header; double duration = (pageEnd - pageStart).TotalSeconds;
               // Maps a time linearly across the grid; noon on the first day of a full week sits
               // 1/14 of the way across.
               Func<DateTime, float> x = d => gridLeft + (float)((d - pageStart).TotalSeconds / duration * gridWidth);
               // Days are clipped to the page range, so a part day at either edge only gets its own
               // width.
-              for (var d = pageStart.Date; d < pageEnd; d = d.AddDays(1)) { var c0 = d < pageStart ? pageStart : d; var c1 = d.AddDays(1) > pageEnd ? pageEnd : d.AddDays(1); float left = x(c0), right = x(c1);
-                  if (d.DayOfWeek == DayOfWeek.Saturday || d.DayOfWeek == DayOfWeek.Sunday) using (var brush = new SolidBrush(Color.FromArgb(240,240,240))) g.FillRectangle(brush, left, y0, right-left, rowsOnPage*RowHeight);
+              for (var d = pageStart.Date; d < pageEnd; d = d.AddDays(1)) { var dayStart = d < pageStart ? pageStart : d; var dayEnd = d.AddDays(1) > pageEnd ? pageEnd : d.AddDays(1); float left = x(dayStart), right = x(dayEnd);
+                  if (d.DayOfWeek == DayOfWeek.Saturday || d.DayOfWeek == DayOfWeek.Sunday) using (var brush = new SolidBrush(Color.FromArgb(240,240,240))) g.FillRectangle(brush, left, gridTop, right-left, rowsOnPage*RowHeight);
                   g.DrawString(d.ToString("ddd dd-MM", culture), dayFont, Brushes.Black, new RectangleF(left+2, bounds.Top+55, Math.Max(1,right-left-3), 20));
-                  g.DrawLine(line, left, y0, left, y0 + rowsOnPage*RowHeight); }
-              for (int row = 0; row < rowsOnPage; row++) { var resource = Rows[firstRow+row]; float y = y0 + row*RowHeight;
+                  g.DrawLine(line, left, gridTop, left, gridTop + rowsOnPage*RowHeight); }
+              for (int row = 0; row < rowsOnPage; row++) { var resource = Rows[firstRow+row]; float y = gridTop + row*RowHeight;
                   g.DrawString(new string(' ', Math.Min(8, resource.Depth) * 2) + resource.Text, font, Brushes.Black, new RectangleF(bounds.Left + 2, y + 7, labelWidth - 5, 26));
                   var hits = Bars.Where(b => b.Resource == resource.Id && b.Start < pageEnd && b.End > pageStart).OrderBy(b => b.Start).ToArray();
                   var lanes = new List<DateTime>(); var laneByBar = new int[hits.Length];
@@ -127,7 +127,7 @@ namespace ResourceScheduler
                       using (var fill = new SolidBrush(bar.Fill)) using (var ink = new SolidBrush(bar.Ink)) { g.FillRectangle(fill, rect); g.DrawRectangle(Pens.Gray, rect.X, rect.Y, rect.Width, rect.Height); var clip = g.Save(); g.SetClip(rect); g.DrawString(bar.Text, font, ink, rect); g.Restore(clip); }
                   }
                   g.DrawLine(line, bounds.Left, y + RowHeight, bounds.Right, y + RowHeight);
-              } g.DrawRectangle(line, bounds.Left, y0, bounds.Width, rowsOnPage*RowHeight); g.DrawLine(line, gridLeft, y0, gridLeft, y0+rowsOnPage*RowHeight);
+              } g.DrawRectangle(line, bounds.Left, gridTop, bounds.Width, rowsOnPage*RowHeight); g.DrawLine(line, gridLeft, gridTop, gridLeft, gridTop+rowsOnPage*RowHeight);
               g.DrawString("Pagina " + (page + 1) + " / " + PageCount(bounds.Width, bounds.Height), font, Brushes.Black, bounds.Left, bounds.Bottom - 20); }
         }
     }

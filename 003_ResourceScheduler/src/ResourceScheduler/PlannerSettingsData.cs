@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Drawing;
 
 namespace ResourceScheduler
@@ -37,13 +38,13 @@ namespace ResourceScheduler
         public void ResetHorizontalColors()
         {
             var palette = DaldaNix.ControlThemes.Get(Theme);
-            RowColor = System.Drawing.ColorTranslator.ToOle(palette.Background);
-            AlternateRowColor = System.Drawing.ColorTranslator.ToOle(palette.Surface);
+            RowColor = ColorTranslator.ToOle(palette.Background);
+            AlternateRowColor = ColorTranslator.ToOle(palette.Surface);
         }
         /// <summary>
         /// Restores theme colours and also clears per-day colours and weekend shading.
         /// </summary>
-        public void ResetThemeColors() { ResetHorizontalColors(); Array.Clear(DayColors, 0, 7); ShadeWeekends = false; WeekendColor = System.Drawing.ColorTranslator.ToOle(DaldaNix.ControlThemes.Get(Theme).Selection); }
+        public void ResetThemeColors() { ResetHorizontalColors(); Array.Clear(DayColors, 0, 7); ShadeWeekends = false; WeekendColor = ColorTranslator.ToOle(DaldaNix.ControlThemes.Get(Theme).Selection); }
         public void Validate()
         {
             // Names are normalised before checks, so an unknown theme or style is mapped instead
@@ -62,16 +63,16 @@ namespace ResourceScheduler
         }
     }
 
-    public sealed class SchedulerStyleConverter : System.ComponentModel.StringConverter
+    public sealed class SchedulerStyleConverter : StringConverter
     {
-        public override bool GetStandardValuesSupported(System.ComponentModel.ITypeDescriptorContext c)
+        public override bool GetStandardValuesSupported(ITypeDescriptorContext c)
         { return true; }
         /// <summary>
         /// Exclusive, so only Modern or Classic can be chosen in the property grid.
         /// </summary>
-        public override bool GetStandardValuesExclusive(System.ComponentModel.ITypeDescriptorContext c)
+        public override bool GetStandardValuesExclusive(ITypeDescriptorContext c)
         { return true; }
-        public override System.ComponentModel.TypeConverter.StandardValuesCollection GetStandardValues(System.ComponentModel.ITypeDescriptorContext c)
-        { return new System.ComponentModel.TypeConverter.StandardValuesCollection(new[] { "Modern", "Classic" }); }
+        public override TypeConverter.StandardValuesCollection GetStandardValues(ITypeDescriptorContext c)
+        { return new TypeConverter.StandardValuesCollection(new[] { "Modern", "Classic" }); }
     }
 }
