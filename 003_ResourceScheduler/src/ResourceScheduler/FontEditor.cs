@@ -67,7 +67,7 @@ namespace ResourceScheduler
             // the new font before the old one is disposed, so it never holds a disposed font.
             if(f.Equals(preview.Font))f.Dispose();else{var old=previewFont;preview.Font=f;previewFont=f;old?.Dispose();}
             // FontData stores the colour as an OLE integer, and it is converted here for display.
-            preview.ForeColor=System.Drawing.ColorTranslator.FromOle(Current.Color);
+            preview.ForeColor=ColorTranslator.FromOle(Current.Color);
         }
         /// <summary>
         /// Only the font that RefreshPreview created is disposed; the label does not own it.
