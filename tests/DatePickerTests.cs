@@ -35,7 +35,7 @@ namespace Tests
         }
 
         [Fact]
-        public void D1_TypedEntryValidatesAndEscapeRestores()
+        public void TypedEntryValidatesAndEscapeRestores()
         {
             var (control, events) = Make();
             using (Form host = Ui.Host(control))
@@ -66,7 +66,7 @@ namespace Tests
         }
 
         [Fact]
-        public void D2_PopupPicksADayAWeekAShortcutAndClears()
+        public void PopupPicksADayAWeekAShortcutAndClears()
         {
             var (control, events) = Make();
             using Form host = Ui.Host(control);
@@ -93,7 +93,7 @@ namespace Tests
         }
 
         [Fact]
-        public void D3_TimeListsFollowTheMinuteStep()
+        public void TimeListsFollowTheMinuteStep()
         {
             var (control, events) = Make(PickerMode.DateTime);
             using Form host = Ui.Host(control);
@@ -117,7 +117,7 @@ namespace Tests
         }
 
         [Fact]
-        public void D4_RangesBySetRangeShiftAndThePopup()
+        public void RangesBySetRangeShiftAndThePopup()
         {
             var (control, events) = Make(PickerMode.DateRange);
             using Form host = Ui.Host(control);
@@ -153,7 +153,7 @@ namespace Tests
         }
 
         [Fact]
-        public void D5_SettingsDialogAppliesOnOkOnlyAndRefusesInvalidSettings()
+        public void SettingsDialogAppliesOnOkOnlyAndRefusesInvalidSettings()
         {
             var (control, events) = Make();
             using (Form host = Ui.Host(control))
@@ -184,7 +184,7 @@ namespace Tests
         }
 
         [Fact]
-        public void D6_SettingsDataRoundTripsWithFontsAndRefusesBadData()
+        public void SettingsDataRoundTripsWithFontsAndRefusesBadData()
         {
             var (source, _) = Make(PickerMode.DateTime);
             source.DateFormat = "yyyy-MM-dd"; source.Theme = PickerTheme.Slate; source.AccentColor = ColorTranslator.ToOle(Color.Red);
@@ -207,7 +207,7 @@ namespace Tests
         }
 
         [Fact]
-        public void D7_AutomationThemeStyleColoursLimitsAndPresets()
+        public void AutomationThemeStyleColoursLimitsAndPresets()
         {
             var (control, events) = Make();
             control.Theme = PickerTheme.Ocean;
@@ -241,7 +241,7 @@ namespace Tests
         }
 
         [Fact]
-        public void D8_AboutBoxOpensAndCloses()
+        public void AboutBoxOpensAndCloses()
         {
             var control = new DatePickerControl();
             string title = null;

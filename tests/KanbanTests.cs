@@ -39,7 +39,7 @@ namespace Tests
         }
 
         [Fact]
-        public void K1_BoardHoldsColumnsAndCards()
+        public void BoardHoldsColumnsAndCards()
         {
             var (board, _) = Make();
             Assert.Equal(3, board.ColumnCount);
@@ -60,7 +60,7 @@ namespace Tests
         }
 
         [Fact]
-        public void K2_MovesByCallAndByDragAskFirst()
+        public void MovesByCallAndByDragAskFirst()
         {
             var (board, events) = Make();
             using (Form host = Ui.Host(board))
@@ -83,7 +83,7 @@ namespace Tests
         }
 
         [Fact]
-        public void K2_ARejectedMoveKeepsColumnAndOrder()
+        public void ARejectedMoveKeepsColumnAndOrder()
         {
             var (board, events) = Make();
             string reason = null;
@@ -95,7 +95,7 @@ namespace Tests
         }
 
         [Fact]
-        public void K2_ReorderNeedsAllowReorder()
+        public void ReorderNeedsAllowReorder()
         {
             var (board, events) = Make();
             using (Form host = Ui.Host(board))
@@ -110,7 +110,7 @@ namespace Tests
         }
 
         [Fact]
-        public void K2_DragNeedsAllowMoveAndAMovableCard()
+        public void DragNeedsAllowMoveAndAMovableCard()
         {
             var (board, events) = Make();
             using (Form host = Ui.Host(board))
@@ -126,7 +126,7 @@ namespace Tests
         }
 
         [Fact]
-        public void K2_PlacementErrorsChangeNothing()
+        public void PlacementErrorsChangeNothing()
         {
             var (board, events) = Make();
             Assert.Throws<ArgumentException>(() => board.RequestPlacement("a", "doing", "b"));
@@ -136,7 +136,7 @@ namespace Tests
         }
 
         [Fact]
-        public void K3_ClickSelectsAndDoubleClickReports()
+        public void ClickSelectsAndDoubleClickReports()
         {
             var (board, events) = Make();
             using (Form host = Ui.Host(board))
@@ -153,7 +153,7 @@ namespace Tests
         }
 
         [Fact]
-        public void K4_LookThemeStyleColoursAndSize()
+        public void LookThemeStyleColoursAndSize()
         {
             var (board, _) = Make();
             board.Theme = "ocean";
@@ -180,7 +180,7 @@ namespace Tests
         }
 
         [Fact]
-        public void K5_SettingsRoundTripAndBadDataChangesNothing()
+        public void SettingsRoundTripAndBadDataChangesNothing()
         {
             var (board, _) = Make();
             board.Theme = "Slate"; board.Style = "Classic"; board.CardHeight = 100; board.AllowReorder = false; board.HoverColor = ColorTranslator.ToOle(Color.Pink);
@@ -200,7 +200,7 @@ namespace Tests
         }
 
         [Fact]
-        public void K5_ShowSettingsAppliesOnlyOnOk()
+        public void ShowSettingsAppliesOnlyOnOk()
         {
             var (board, _) = Make();
             using (Form host = Ui.Host(board))
@@ -222,7 +222,7 @@ namespace Tests
         }
 
         [Fact]
-        public void K6_AboutBoxOpensAndCloses()
+        public void AboutBoxOpensAndCloses()
         {
             var (board, _) = Make();
             string title = null;

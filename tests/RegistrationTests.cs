@@ -76,7 +76,7 @@ namespace Tests
         }
 
         [Fact]
-        public void R1_RestorePutsEveryKeyBackAsRecorded()
+        public void RestorePutsEveryKeyBackAsRecorded()
         {
             Assert.Equal(0, Run("restore", Backup(Key(Other, ("", "String", "Stale")), Key(Other + @"\Extra", ("A", "String", "1")))).Item1);
             XElement control = Key(Clsid, ("", "String", "Calendar"), ("Flags", "DWord", "3"));
@@ -91,7 +91,7 @@ namespace Tests
         }
 
         [Fact]
-        public void R2_CheckDistributionPassesOnTheInstalledStateAndStopsOnAChangedKey()
+        public void CheckDistributionPassesOnTheInstalledStateAndStopsOnAChangedKey()
         {
             string backup = Distribution();
             var (code, output) = Run("check-distribution", backup);
@@ -104,7 +104,7 @@ namespace Tests
         }
 
         [Fact]
-        public void R3_RemoveDistributionRestoresThePreInstallKeysAndCarriesOnWhenRunAgain()
+        public void RemoveDistributionRestoresThePreInstallKeysAndCarriesOnWhenRunAgain()
         {
             string backup = Distribution();
             var (code, output) = Run("remove-distribution", backup);
@@ -117,7 +117,7 @@ namespace Tests
         }
 
         [Fact]
-        public void R4_NameDistributionControlsSetsTheDisplayNameAndKeepsItVerifiable()
+        public void NameDistributionControlsSetsTheDisplayNameAndKeepsItVerifiable()
         {
             string backup = Distribution();
             var (code, output) = Run("name-distribution-controls", backup);
@@ -140,7 +140,7 @@ namespace Tests
         }
 
         [Fact]
-        public void R5_InstallNeverOverwritesAnExistingBackup()
+        public void InstallNeverOverwritesAnExistingBackup()
         {
             string backup = Backup(Key(Clsid, ("", "String", "Kept")));
             var (code, output) = Run("install", home, backup);

@@ -63,7 +63,7 @@ namespace Tests
         static string[] Rows(PlannerControl planner) { return planner.CapturePrintSnapshot().Rows.Select(r => new string(' ', r.Depth) + r.Id).ToArray(); }
 
         [Fact]
-        public void P1_ResourcesFormATreeThatExpandsCollapsesAndSelects()
+        public void ResourcesFormATreeThatExpandsCollapsesAndSelects()
         {
             var (planner, _) = Make();
             using (Form host = Ui.Host(planner))
@@ -87,7 +87,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P2_BookingsAreFoundByEachKindOfKeyAndRemovedByKeyOrGroup()
+        public void BookingsAreFoundByEachKindOfKeyAndRemovedByKeyOrGroup()
         {
             var (planner, _) = Make();
             Assert.Equal(Day.AddHours(9), planner.BookingStart("a"));
@@ -112,7 +112,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P3_AChangeWaitsForTheHostAndLandsOnlyWhenAccepted()
+        public void AChangeWaitsForTheHostAndLandsOnlyWhenAccepted()
         {
             var (planner, events) = Make();
             string token = planner.RequestMove("a", "r2", Day.AddHours(15));
@@ -135,7 +135,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P3_AHandlerThatDecidesResolvesAtOnce()
+        public void AHandlerThatDecidesResolvesAtOnce()
         {
             var (planner, events) = Make();
             planner.ChangeRequested += c => c.Accept = c.AfterResourceId != "r3";
@@ -149,7 +149,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P4_DraggingABarMovesOrResizesItThroughTheApproval()
+        public void DraggingABarMovesOrResizesItThroughTheApproval()
         {
             var (planner, events) = Make();
             planner.ChangeRequested += c => c.Accept = true;
@@ -180,7 +180,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P4_ClicksDoubleClicksContextMenuAndHint()
+        public void ClicksDoubleClicksContextMenuAndHint()
         {
             var (planner, events) = Make();
             var seen = new List<string>();
@@ -214,7 +214,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P4_PermissionsBookingOverRowOverParentsOverScheduler()
+        public void PermissionsBookingOverRowOverParentsOverScheduler()
         {
             var (planner, events) = Make();
             planner.ChangeRequested += c => c.Accept = true;
@@ -240,7 +240,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P4_WithoutOverlapOnlyAFreeSlotTakesTheBarAndTouchingIsFine()
+        public void WithoutOverlapOnlyAFreeSlotTakesTheBarAndTouchingIsFine()
         {
             var (planner, events) = Make();
             planner.ChangeRequested += c => c.Accept = true;
@@ -259,7 +259,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P5_HiddenHoursAndTheNowLineShowOnTheBoard()
+        public void HiddenHoursAndTheNowLineShowOnTheBoard()
         {
             var (planner, _) = Make();
             using (Form host = Ui.Host(planner))
@@ -285,7 +285,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P5_StackedLanesGrowTheRowAndTheSplitterSetsTheTreeWidth()
+        public void StackedLanesGrowTheRowAndTheSplitterSetsTheTreeWidth()
         {
             var (planner, _) = Make();
             using (Form host = Ui.Host(planner))
@@ -308,7 +308,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P6_TextStylesPresetsAndRowHeights()
+        public void TextStylesPresetsAndRowHeights()
         {
             var (planner, _) = Make();
             planner.DefaultBookingFont.Size = 12;
@@ -332,7 +332,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P7_SettingsDialogAndPropertyPageEditACopy()
+        public void SettingsDialogAndPropertyPageEditACopy()
         {
             var (planner, _) = Make();
             using (Form host = Ui.Host(planner))
@@ -359,7 +359,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P7_SettingsPersistAndApplyIsAllOrNothing()
+        public void SettingsPersistAndApplyIsAllOrNothing()
         {
             var (planner, _) = Make();
             planner.Theme = "Slate"; planner.HeaderText = "Plan"; planner.SetDayColor(1, 0xFF); planner.Font3.Italic = true; planner.AllowOverlap = false;
@@ -379,7 +379,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P8_PrintServiceCountsExportsAndPreviewsPages()
+        public void PrintServiceCountsExportsAndPreviewsPages()
         {
             var (planner, _) = Make();
             for (int i = 0; i < 30; i++) planner.AddResource("extra" + i, "Extra " + i);
@@ -402,7 +402,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P9_ThemeStyleAndWeekdayColours()
+        public void ThemeStyleAndWeekdayColours()
         {
             var (planner, _) = Make();
             var choices = (ISchedulerChoices)planner;
@@ -428,7 +428,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P10_AboutBoxOpensAndCloses()
+        public void AboutBoxOpensAndCloses()
         {
             var planner = new PlannerControl();
             string title = null;

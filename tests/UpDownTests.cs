@@ -21,7 +21,7 @@ namespace Tests
         }
 
         [Fact]
-        public void U1_SteppingByCallKeyWheelAndButtonRaisesEvents()
+        public void SteppingByCallKeyWheelAndButtonRaisesEvents()
         {
             var (control, events) = Make();
             using (Form form = Ui.Host(control))
@@ -37,7 +37,7 @@ namespace Tests
         }
 
         [Fact]
-        public void U1_HeldButtonRepeatsWhileThePointerStaysOnIt()
+        public void HeldButtonRepeatsWhileThePointerStaysOnIt()
         {
             var (control, events) = Make();
             using (Form form = Ui.Host(control))
@@ -56,7 +56,7 @@ namespace Tests
         }
 
         [Fact]
-        public void U1_LimitsStopOrWrapAndClicksStillFire()
+        public void LimitsStopOrWrapAndClicksStillFire()
         {
             var (control, events) = Make();
             control.SetRange(0, 10); control.Increment = 3; control.Value = 9;
@@ -71,7 +71,7 @@ namespace Tests
         }
 
         [Fact]
-        public void U2_RangeClampsAndRefusesValuesOutsideIt()
+        public void RangeClampsAndRefusesValuesOutsideIt()
         {
             var (control, events) = Make();
             control.Value = 80;
@@ -88,7 +88,7 @@ namespace Tests
         }
 
         [Fact]
-        public void U3_TypedTextCommitsOrReverts()
+        public void TypedTextCommitsOrReverts()
         {
             var (control, events) = Make();
             using (Form form = Ui.Host(control))
@@ -110,7 +110,7 @@ namespace Tests
         }
 
         [Fact]
-        public void U4_LookReadOnlyAndEnabled()
+        public void LookReadOnlyAndEnabled()
         {
             var (control, events) = Make();
             using (Form form = Ui.Host(control))
@@ -143,7 +143,7 @@ namespace Tests
         }
 
         [Fact]
-        public void U5_SettingsDataRoundTripsAndBadDataChangesNothing()
+        public void SettingsDataRoundTripsAndBadDataChangesNothing()
         {
             var (source, _) = Make();
             source.SetRange(-5, 20); source.Value = 7; source.Increment = 2; source.Wrap = true; source.Horizontal = true; source.ShowValue = true; source.ThemeName = "Slate";
@@ -163,7 +163,7 @@ namespace Tests
         }
 
         [Fact]
-        public void U6_ResizeToTwipsUsesTheScreenResolution()
+        public void ResizeToTwipsUsesTheScreenResolution()
         {
             var control = new UpDownControl();
             float dpi;
@@ -174,7 +174,7 @@ namespace Tests
         }
 
         [Fact]
-        public void U7_AboutBoxOpensAndCloses()
+        public void AboutBoxOpensAndCloses()
         {
             var control = new UpDownControl();
             string title = null;
