@@ -122,7 +122,7 @@ namespace AccessSidebar
             changingRow = true;
             // A custom icon is selected through the matching entry in assets, the same object held
             // in the list, so the tile can highlight. Built-in icons are selected directly.
-            Icons.SelectedItem = icon.IsCustom ? assets.FirstOrDefault(a => a.Key == icon.Key) : (object)icon;
+            Icons.SelectedItem = icon.IsCustom ? assets.FirstOrDefault(a => a.Key == icon.Key) : icon;
             SelectedPreview.Icon = icon;
             SelectionLabel.Text = icon.DisplayLabel;
             MissingIconNotice.Text = icon.IsMissing

@@ -145,7 +145,7 @@ namespace EvteVex
         public object Value
         {
             // An empty value is exposed as DBNull so that COM and VBA callers receive Null.
-            get { return value.HasValue ? (object)value.Value : DBNull.Value; }
+            get { return value.HasValue ? value.Value : DBNull.Value; }
             set
             {
                 DateTime? next;
@@ -239,7 +239,7 @@ namespace EvteVex
             copy.Validate();
             // The current value is re-normalised for the proposed mode before it is checked. A
             // value that breaks the new limits rejects the whole change rather than being clamped.
-            DateTime? normalized = value.HasValue ? Dates.Normalize(value.Value, copy.Mode) : (DateTime?)null;
+            DateTime? normalized = value.HasValue ? Dates.Normalize(value.Value, copy.Mode) : null;
             // When the mode switches into DateRange, the range end starts out equal to the single
             // value. When it stays in DateRange, the existing end is kept. In any other mode the
             // end is cleared.
@@ -270,8 +270,8 @@ namespace EvteVex
             if (!loading) { MarkOleSettingsDirty(); if (changed) RaiseValueChanged(); if (rangeChanged) RaiseRangeChanged(); }
         }
 
-        [Browsable(false)] public object RangeStart { get { return Mode == PickerMode.DateRange && value.HasValue ? value.Value : (object)DBNull.Value; } }
-        [Browsable(false)] public object RangeEnd { get { return Mode == PickerMode.DateRange && rangeEnd.HasValue ? rangeEnd.Value : (object)DBNull.Value; } }
+        [Browsable(false)] public object RangeStart { get { return Mode == PickerMode.DateRange && value.HasValue ? value.Value : DBNull.Value; } }
+        [Browsable(false)] public object RangeEnd { get { return Mode == PickerMode.DateRange && rangeEnd.HasValue ? rangeEnd.Value : DBNull.Value; } }
         /// <summary>
         /// The range is inclusive, so equal start and end give 1 day. The result is 0 outside
         /// DateRange mode or when either end is missing.

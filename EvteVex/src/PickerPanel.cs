@@ -47,7 +47,7 @@ namespace EvteVex {
             palette = Palette.Get(settings);
             culture = CultureInfo.GetCultureInfo(settings.CultureName);
             dutch = culture.TwoLetterISOLanguageName == "nl";
-            draft = initial.HasValue ? (DateTime?)Dates.Normalize(initial.Value, settings.Mode) : null;
+            draft = initial.HasValue ? Dates.Normalize(initial.Value, settings.Mode) : null;
             // A range with no explicit end starts as a single day ending on its start date.
             // Outside range mode there is never an end date.
             rangeEnd = IsRange ? (initialEnd ?? initial)?.Date : null;
@@ -324,7 +324,7 @@ namespace EvteVex {
                     rangeEnd=d.Date>first ? d.Date : first;choosingEnd=false;
                 }
             }else draft=Dates.Normalize(d.Date.AddHours(hours).AddMinutes(minutes),settings.Mode);
-            week=wholeWeek ? (DateTime?)d.Date : null; month=new DateTime(d.Year,d.Month,1);
+            week=wholeWeek ? d.Date : null; month=new DateTime(d.Year,d.Month,1);
             dateInput.Text=DraftText; Render();
         }
         private bool ReadRange(){

@@ -76,7 +76,7 @@ namespace ResourceScheduler
         public void AddBooking(string id, string resource, DateTime start, DateTime end, string text, int color, object longKey = null, string guidKey = "")
         {
             ColorTranslator.FromOle(color);
-            int? key = longKey == null || longKey is DBNull || longKey is Missing ? (int?)null : Convert.ToInt32(longKey, System.Globalization.CultureInfo.InvariantCulture);
+            int? key = longKey == null || longKey is DBNull || longKey is Missing ? null : Convert.ToInt32(longKey, System.Globalization.CultureInfo.InvariantCulture);
             model.AddBooking(id, resource, start, end, text, color, key, guidKey);
             Redraw();
         }
@@ -215,7 +215,7 @@ namespace ResourceScheduler
         /// <summary>weekday is VBA's day number, Sunday = 1 to Saturday = 7, as SchedulerWeekday.</summary>
         public void SetDayColor(int weekday, int color) { int day = Weekday(weekday); ColorTranslator.FromOle(color); Change(s => s.DayColors[day] = color); }
         /// <summary>Null for a day without a colour.</summary>
-        public object GetDayColor(int weekday) { int? color = settings.DayColors[Weekday(weekday)]; return color.HasValue ? (object)color.Value : DBNull.Value; }
+        public object GetDayColor(int weekday) { int? color = settings.DayColors[Weekday(weekday)]; return color.HasValue ? color.Value : DBNull.Value; }
         public void ClearDayColor(int weekday) { int day = Weekday(weekday); Change(s => s.DayColors[day] = null); }
         static int Weekday(int weekday) { if (weekday < 1 || weekday > 7) throw new ArgumentOutOfRangeException("weekday", "Choose a weekday from 1 (Sunday) to 7 (Saturday)."); return weekday - 1; }
         void ISchedulerChoices.SetWeekdayColor(SchedulerWeekday day, int color) { SetDayColor((int)day, color); }

@@ -57,7 +57,7 @@ namespace ResourceScheduler {
                 dayColors[day] = color; color.Enabled = enabled.Checked; cg.Controls.Add(color);
                 // Unchecking writes null rather than the shown colour, and rechecking restores the
                 // colour still held by the editor.
-                enabled.CheckedChanged += (s, e) => { color.Enabled = enabled.Checked; value.DayColors[day] = enabled.Checked ? (int?)color.Value : null; Edited?.Invoke(); };
+                enabled.CheckedChanged += (s, e) => { color.Enabled = enabled.Checked; value.DayColors[day] = enabled.Checked ? color.Value : null; Edited?.Invoke(); };
             }
             AddSection(cg, "WEEKEND");
             var legacy = new CheckBox { Text = "Use weekend color when no day color is set", Checked = value.ShadeWeekends, AutoSize = true };

@@ -224,7 +224,7 @@ namespace SelteTor
                 // The host's active window is borrowed as the dialog owner so the dialog stays
                 // modal over Access. The handle is released afterwards and never destroyed.
                 if (parent != IntPtr.Zero) owner.AssignHandle(parent);
-                DaldaNix.Branding.ShowAbout(parent != IntPtr.Zero ? (IWin32Window)owner : this, "UpDown Control", "A precise number spinner for Microsoft Access. Use vertical or horizontal arrows, an optional value field, configurable steps and ranges, wrap-around and ten colour themes. Connect Change, UpClick and DownClick directly to your VBA.", new Version(Version));
+                DaldaNix.Branding.ShowAbout(parent != IntPtr.Zero ? owner : this, "UpDown Control", "A precise number spinner for Microsoft Access. Use vertical or horizontal arrows, an optional value field, configurable steps and ranges, wrap-around and ten colour themes. Connect Change, UpClick and DownClick directly to your VBA.", new Version(Version));
             }
             finally { if (parent != IntPtr.Zero) owner.ReleaseHandle(); showingAbout = false; }
         }
