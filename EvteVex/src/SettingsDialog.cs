@@ -32,7 +32,7 @@ namespace EvteVex
             var header = Branding.Header("Date Picker", "Settings · Input, calendar, appearance and colors", control.AboutBox);
 
             // Theme, style and fonts are not browsable in the grid, so they get their own rows.
-            var own = new TableLayoutPanel { Dock = DockStyle.Top, AutoSize = true, ColumnCount = 2, Padding = new Padding(20, 10, 20, 6), BackColor = SettingsTheme.Surface };
+            var ownRows = new TableLayoutPanel { Dock = DockStyle.Top, AutoSize = true, ColumnCount = 2, Padding = new Padding(20, 10, 20, 6), BackColor = SettingsTheme.Surface };
             theme.Items.AddRange(Enum.GetNames(typeof(PickerTheme)).Where(n => n != "Classic").ToArray());
             theme.SelectedItem = value.Theme.ToString();
             theme.SelectedIndexChanged += (s, e) => { value.Theme = (PickerTheme)Enum.Parse(typeof(PickerTheme), (string)theme.SelectedItem); grid.Refresh(); };
@@ -40,10 +40,10 @@ namespace EvteVex
             style.Changed += () => value.PickerStyle = style.Value;
             var reset = SettingsTheme.Button("Reset theme colors");
             reset.Click += (s, e) => { value.ResetThemeColors(); grid.Refresh(); };
-            AddRow(own, "Theme", Row(theme, reset));
-            AddRow(own, "Style", style);
-            AddRow(own, "Input font", Row(inputFont, FontButton(false)));
-            AddRow(own, "Calendar font", Row(popupFont, FontButton(true)));
+            AddRow(ownRows, "Theme", Row(theme, reset));
+            AddRow(ownRows, "Style", style);
+            AddRow(ownRows, "Input font", Row(inputFont, FontButton(false)));
+            AddRow(ownRows, "Calendar font", Row(popupFont, FontButton(true)));
             ShowFonts();
             grid.SelectedObject = value;
 
@@ -60,7 +60,7 @@ namespace EvteVex
             footer.Controls.Add(new Label { Text = "Remember to save the Access form afterwards.", AutoSize = true, ForeColor = SettingsTheme.Muted, Location = new Point(24, 27) });
             // Docking is laid out in reverse order of adding: footer, header and the own rows take
             // their edges first and the grid fills what is left.
-            Controls.Add(grid); Controls.Add(own); Controls.Add(header); Controls.Add(footer);
+            Controls.Add(grid); Controls.Add(ownRows); Controls.Add(header); Controls.Add(footer);
             AcceptButton = ok; CancelButton = cancel;
         }
 
